@@ -1,0 +1,25 @@
+using System.Runtime.InteropServices;
+using System.Runtime.ExceptionServices;
+
+namespace DCMTK.NET {
+	public class DJ_RPLossy : DcmRepresentationParameter {
+		private protected readonly DCMTK.NET._internal.LossyParameterHandle _obj;
+		internal readonly DCMTK.NET._internal.LossyParameterHolder _dcmtk;
+		public void Placeholder() {}
+		[HandleProcessCorruptedStateExceptions]
+		protected override void Dispose([MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool A_0) {
+			if (A_0) {
+				try {
+				} finally { try {
+				base.Dispose(true);
+				} finally { try {
+				_dcmtk.Dispose();
+				} finally { try {
+				_obj.Dispose();
+				} finally {}}}}
+				return;
+			}
+			base.Dispose(false);
+		}
+	} // end of class DJ_RPLossy
+} // end of namespace DCMTK.NET

@@ -1,0 +1,39 @@
+using System.Runtime.ExceptionServices;
+
+namespace DCMTK.NET
+{
+    /// <summary>的 tag Dcm 十进制 字符串</summary>
+    public class DcmDecimalString : DcmByteString
+    {
+        internal readonly _internal.DecimalStringHandle _dcmtk;
+
+        #region accessor methods
+
+        public void PlaceholderDecimalString()
+        {
+        }
+        #endregion
+
+        /// <summary>Releases unmanaged and - optionally - managed resources</summary>
+        /// <param name="disposing"><c>true</c> to release both managed and unmanaged resources; <c>false</c> to release only unmanaged resources.</param>
+        [HandleProcessCorruptedStateExceptions]
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                try
+                {
+                    base.Dispose(true);
+                }
+                finally
+                {
+                    this._dcmtk.Dispose();
+                }
+            }
+            else
+            {
+                base.Dispose(false);
+            }
+        }
+    }
+}

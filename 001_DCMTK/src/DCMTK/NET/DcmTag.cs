@@ -1,0 +1,31 @@
+using System;
+using System.Runtime;
+using System.Runtime.CompilerServices;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+using vc.cppcli.attributes.c;
+using vc.cppcli.attributes.ap;
+using std;
+using DCMTK.NET._internal;
+
+namespace DCMTK.NET {
+  public class DcmTag : DcmTagKey {
+    internal readonly DCMTK.NET._internal.NativeTagHandle _dcmtk;
+    public void Reserve() {
+    }
+    [HandleProcessCorruptedStateExceptions()]protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
+      if (disposing) {
+        try {
+        } finally {
+          try {
+            base.Dispose(true);
+          } finally {
+            ((IDisposable)_dcmtk).Dispose();
+          }
+        }
+      } else {
+        base.Dispose(false);
+      }
+    }
+  }
+}

@@ -1,0 +1,180 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Runtime.ExceptionServices;
+
+namespace DCMTK.NET {
+	public class DicomDirInterface : IDisposable {
+		public enum E_ApplicationProfile : int {
+			AP_GeneralPurpose = 0,
+			AP_Default = 0,
+			AP_GeneralPurposeDVD = 1,
+			AP_GeneralPurposeMIME = 2,
+			AP_USBandFlash = 3,
+			AP_MPEG2MPatMLDVD = 4,
+			AP_BasicCardiac = 5,
+			AP_XrayAngiographic = 6,
+			AP_XrayAngiographicDVD = 7,
+			AP_DentalRadiograph = 8,
+			AP_CTandMR = 9,
+			AP_UltrasoundIDSF = 10,
+			AP_UltrasoundSCSF = 11,
+			AP_UltrasoundCCSF = 12,
+			AP_UltrasoundIDMF = 13,
+			AP_UltrasoundSCMF = 14,
+			AP_UltrasoundCCMF = 15,
+			AP_TwelveLeadECG = 16,
+			AP_HemodynamicWaveform = 17,
+		}
+		private protected readonly DCMTK.NET._internal.DicomDirHandle _obj;
+		internal readonly DCMTK.NET._internal.DicomDirHolder _dcmtk;
+		public unsafe void cleanup() {
+			Module1.ClearDicomDirInterface(_dcmtk.obj());
+			GC.KeepAlive(this);
+		}
+		[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+		public unsafe bool isDicomDirValid() {
+			bool ret = Module1.IsDicomDirValid(_dcmtk.obj());
+			GC.KeepAlive(this);
+			return ret;
+		}
+		[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+		public unsafe bool abortMode() {
+			bool ret = ((byte*)_dcmtk.obj())[16] != 0;
+			GC.KeepAlive(this);
+			return ret;
+		}
+		[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+		public unsafe bool mapFilenamesMode() {
+			bool ret = ((byte*)_dcmtk.obj())[17] != 0;
+			GC.KeepAlive(this);
+			return ret;
+		}
+		[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+		public unsafe bool inventMode() {
+			bool ret = ((byte*)_dcmtk.obj())[18] != 0;
+			GC.KeepAlive(this);
+			return ret;
+		}
+		[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+		public unsafe bool inventPatientIDMode() {
+			bool ret = ((byte*)_dcmtk.obj())[19] != 0;
+			GC.KeepAlive(this);
+			return ret;
+		}
+		[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+		public unsafe bool retiredSOPClassSupport() {
+			bool ret = ((byte*)_dcmtk.obj())[20] != 0;
+			GC.KeepAlive(this);
+			return ret;
+		}
+		[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+		public unsafe bool iconImageMode() {
+			bool ret = ((byte*)_dcmtk.obj())[25] != 0;
+			GC.KeepAlive(this);
+			return ret;
+		}
+		[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+		public unsafe bool encodingCheck() {
+			bool ret = ((byte*)_dcmtk.obj())[21] != 0;
+			GC.KeepAlive(this);
+			return ret;
+		}
+		[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+		public unsafe bool resolutionCheck() {
+			bool ret = ((byte*)_dcmtk.obj())[22] != 0;
+			GC.KeepAlive(this);
+			return ret;
+		}
+		[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+		public unsafe bool transferSyntaxCheck() {
+			bool ret = ((byte*)_dcmtk.obj())[23] != 0;
+			GC.KeepAlive(this);
+			return ret;
+		}
+		[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+		public unsafe bool consistencyCheck() {
+			bool ret = ((byte*)_dcmtk.obj())[24] != 0;
+			GC.KeepAlive(this);
+			return ret;
+		}
+		[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+		public unsafe bool enableAbortMode([MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool newMode) {
+			bool ret = Module1.SetDicomDirFlag(_dcmtk.obj(), newMode);
+			GC.KeepAlive(this);
+			return ret;
+		}
+		[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+		public unsafe bool enableMapFilenamesMode([MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool newMode) {
+			bool ret = Module1.SetDicomDirOptionFlag(_dcmtk.obj(), newMode);
+			GC.KeepAlive(this);
+			return ret;
+		}
+		[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+		public unsafe bool enableInventMode([MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool newMode) {
+			bool ret = Module1.SetDicomDirCheckFlag(_dcmtk.obj(), newMode);
+			GC.KeepAlive(this);
+			return ret;
+		}
+		[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+		public unsafe bool enableInventPatientIDMode([MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool newMode) {
+			bool ret = Module1.SetDicomDirStrictFlag(_dcmtk.obj(), newMode);
+			GC.KeepAlive(this);
+			return ret;
+		}
+		[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+		public unsafe bool enableRetiredSOPClassSupport([MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool newMode) {
+			bool ret = Module1.SetDicomDirAppendFlag(_dcmtk.obj(), newMode);
+			GC.KeepAlive(this);
+			return ret;
+		}
+		[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+		public unsafe bool enableIconImageMode([MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool newMode) {
+			bool ret = Module1.SetDicomDirCompressFlag(_dcmtk.obj(), newMode);
+			GC.KeepAlive(this);
+			return ret;
+		}
+		[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+		public unsafe bool disableEncodingCheck([MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool newMode) {
+			bool ret = Module1.SetDicomDirNewFlag(_dcmtk.obj(), newMode);
+			GC.KeepAlive(this);
+			return ret;
+		}
+		[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+		public unsafe bool disableResolutionCheck([MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool newMode) {
+			bool ret = Module1.SetDicomDirOverwriteFlag(_dcmtk.obj(), newMode);
+			GC.KeepAlive(this);
+			return ret;
+		}
+		[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+		public unsafe bool disableTransferSyntaxCheck([MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool newMode) {
+			bool ret = Module1.SetDicomDirReadFlag(_dcmtk.obj(), newMode);
+			GC.KeepAlive(this);
+			return ret;
+		}
+		[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+		public unsafe bool disableConsistencyCheck([MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool newMode) {
+			bool ret = Module1.SetDicomDirWriteFlag(_dcmtk.obj(), newMode);
+			GC.KeepAlive(this);
+			return ret;
+		}
+		public void Placeholder() {
+		}
+		[HandleProcessCorruptedStateExceptions]
+		protected virtual void Dispose([MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool A_0) {
+			if (A_0) {
+				try {
+				} finally { try {
+				_dcmtk.Dispose();
+				} finally { try {
+				_obj.Dispose();
+				} finally {}}}
+				return;
+			}
+		}
+		public void Dispose() {
+			Dispose(true);
+			GC.SuppressFinalize(this);
+			GC.KeepAlive(this);
+		}
+	} // end of class DicomDirInterface
+} // end of namespace DCMTK.NET

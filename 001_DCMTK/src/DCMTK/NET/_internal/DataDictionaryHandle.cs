@@ -1,0 +1,57 @@
+using DCMTK.NET;
+using std;
+using System;
+using System.Runtime;
+using System.Runtime.CompilerServices;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+using vc.cppcli.attributes.c;
+using vc.cppcli.attributes.ap;
+
+namespace DCMTK.NET._internal {
+  internal class DataDictionaryHandle : _i_dcmtk_object_container, IDisposable {
+    internal unsafe global::DcmDataDictionary* pObj;
+    internal bool bFree;
+    private unsafe void _cleanup() {
+      if (bFree) {
+        global::DcmDataDictionary* d;
+        global::DcmDataDictionary* e = pObj;
+        if (0 != (long) e) {
+          d = e;
+          Module1.ClearDictionary(d);
+          Module1.delete(d, 40u);
+          pObj = null;
+        }
+      }
+    }
+    internal unsafe DataDictionaryHandle(void* P) {
+      pObj = (global::DcmDataDictionary*) P;
+      bFree = true;
+    }
+    internal unsafe DataDictionaryHandle() {
+      pObj = null;
+      bFree = true;
+    }
+    private void ReleaseOnDestroy() {
+      _cleanup();
+    }
+    private void ReleaseOnFinalize() {
+      _cleanup();
+    }
+    public virtual unsafe void* get_obj() {
+      return pObj;
+    }
+    [HandleProcessCorruptedStateExceptions()]protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
+      if (disposing) {
+        _cleanup();
+      } else {
+        _cleanup();
+      }
+    }
+    public void Dispose() {
+      Dispose(true);
+      GC.SuppressFinalize(this);
+      GC.KeepAlive(this);
+    }
+  }
+}

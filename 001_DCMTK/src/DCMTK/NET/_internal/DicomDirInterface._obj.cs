@@ -1,0 +1,27 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Runtime.ExceptionServices;
+
+namespace DCMTK.NET._internal {
+	internal partial class DicomDirHandle : _i_dcmtk_object_container, IDisposable {
+		internal unsafe global::DicomDirInterface* pObj;
+		internal bool bFree;
+		internal unsafe DicomDirHandle() { pObj = null; bFree = true; }
+		public unsafe virtual void* get_obj() {
+			return pObj;
+		}
+		[HandleProcessCorruptedStateExceptions]
+		protected virtual void Dispose([MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool A_0) {
+			if (A_0) {
+				_cleanup();
+				return;
+			}
+			_cleanup();
+		}
+		public void Dispose() {
+			Dispose(true);
+			GC.SuppressFinalize(this);
+			GC.KeepAlive(this);
+		}
+	} // end of class DicomDirHandle
+} // end of namespace DCMTK.NET._internal

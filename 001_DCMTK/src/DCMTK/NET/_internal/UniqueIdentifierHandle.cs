@@ -1,0 +1,59 @@
+#pragma warning disable 1591
+
+namespace DCMTK.NET._internal
+{
+    using System;
+    using System.Runtime.ExceptionServices;
+    using System.Runtime.InteropServices;
+
+    internal unsafe class UniqueIdentifierHandle : IDisposable
+    {
+        internal UniqueIdentifierHandle()
+        {
+            this._obj = null;
+        }
+
+        internal void set_obj(_i_dcmtk_object_container obj)
+        {
+            this._obj = obj;
+        }
+
+        #region IDisposable methods
+
+        [HandleProcessCorruptedStateExceptions]
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        {
+            this._obj = null;
+        }
+        #endregion
+
+        #region IDisposable interface methods
+
+        public void Dispose()
+        {
+            this.Dispose(true);
+            GC.SuppressFinalize(this);
+            GC.KeepAlive(this);
+        }
+        #endregion
+
+        #region accessor methods
+
+        private global::DcmUniqueIdentifier* _ptr()
+        {
+            void* ptr = this._obj.get_obj();
+            GC.KeepAlive(this);
+            return (global::DcmUniqueIdentifier*)ptr;
+        }
+        #endregion
+
+        internal global::DcmUniqueIdentifier* NativePointer()
+        {
+            return this._ptr();
+        }
+
+        private _i_dcmtk_object_container _obj;
+    }
+}
+
+#pragma warning restore 1591
