@@ -258,7 +258,7 @@ namespace MelnoRix
                         DrawEllipse(graphics, new Point[] {
                             new Point((int)Points[0],(int)(Points[1]+r)),
                             new Point((int)Points[2],(int)(Points[1]+r)),
-                            new Point((int)(Points[0]+r),(int)Points[2]),
+                            new Point((int)(Points[0]+r),(int)Points[1]),
                             new Point((int)(Points[0]+r),(int)Points[3]) },
                             4, LineColor);
                     }
