@@ -7,6 +7,12 @@ namespace DCMTK.NET
     {
         internal readonly _internal.ByteStringHandle _dcmtk;
 
+        private protected DcmByteString()
+        {
+            this._dcmtk = new _internal.ByteStringHandle();
+            this._dcmtk.set_obj(this._obj);
+        }
+
         #region accessor methods
 
         /// <summary>获取长度</summary>

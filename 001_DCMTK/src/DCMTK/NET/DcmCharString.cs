@@ -7,6 +7,12 @@ namespace DCMTK.NET
     {
         internal readonly _internal.CharStringHandle _dcmtk;
 
+        private protected DcmCharString()
+        {
+            this._dcmtk = new _internal.CharStringHandle();
+            this._dcmtk.set_obj(this._obj);
+        }
+
         #region accessor methods
 
         /// <summary>包含扩展字符</summary>

@@ -9,6 +9,12 @@ namespace DCMTK.NET
     {
         internal readonly LongStringHandle _dcmtk;
 
+        public DcmLongString(DcmTag tag, uint len)
+        {
+            _dcmtk = new LongStringHandle();
+            InitObj(tag, len);
+        }
+
         #region accessor methods
 
         private unsafe void InitObj(DcmTag tag, uint len) {

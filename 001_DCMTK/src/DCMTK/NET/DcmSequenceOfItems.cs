@@ -7,6 +7,12 @@ namespace DCMTK.NET
     {
         internal readonly _internal.SequenceOfItemsHandle _dcmtk;
 
+        public DcmSequenceOfItems(DcmTag tag, uint len, bool readAsUN)
+        {
+            this._dcmtk = new _internal.SequenceOfItemsHandle();
+            this.InitObj(tag, len, readAsUN, true);
+        }
+
         #region accessor methods
 
         private unsafe void InitObj(DcmTag tag, uint len, bool readAsUN, bool bFree)
@@ -44,6 +50,15 @@ namespace DCMTK.NET
 
         /// <summary>插入项目</summary>
         public virtual OFCondition insert(DcmItem item) => this.insert(item, uint.MaxValue, false);
+
+        /// <summary>插入项目: before or after the item at position where (past the end: appended)</summary>
+        public virtual unsafe OFCondition insert(DcmItem item, uint where, bool before)
+        {
+            var ret = new OFCondition(Module1.InsertItem(this._dcmtk.NativePointer(), item._dcmtk.op_Implicit(), where, before));
+            System.GC.KeepAlive(item);
+            System.GC.KeepAlive(this);
+            return ret;
+        }
 
         /// <summary>是否为空</summary>
         public override bool isEmpty() => this.isEmpty(true);

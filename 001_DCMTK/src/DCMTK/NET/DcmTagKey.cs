@@ -15,6 +15,36 @@ namespace DCMTK.NET {
         private protected readonly TagKeyObject _obj;
         internal readonly DcmTagKeyHandle _dcmtk;
 
+        /// <summary>
+        /// Creates the container and the handle. DcmTag and DcmDictEntry start here and give the
+        /// container their own native object in their InitObj.
+        /// </summary>
+        private protected DcmTagKey()
+        {
+            _obj = new TagKeyObject();
+            _dcmtk = new DcmTagKeyHandle(_obj);
+        }
+
+        public DcmTagKey(System.UInt16 g, System.UInt16 e) : this()
+        {
+            InitObj(g, e);
+        }
+
+        /// <summary>
+        /// The native key is a plain (group, element) pair, so it is filled in here.
+        /// </summary>
+        private unsafe void InitObj(System.UInt16 g, System.UInt16 e)
+        {
+            global::DcmTagKey* allocated = (global::DcmTagKey*)Module1.@new(4u);
+            if (allocated != null)
+            {
+                allocated->group = g;
+                allocated->element = e;
+            }
+            _obj.pObj = allocated;
+            System.GC.KeepAlive(this);
+        }
+
 
         /// <summary>
         /// Both fields are written through one pointer fetch. Any 16-bit values are accepted

@@ -15,6 +15,39 @@ namespace DCMTK.NET {
         private protected readonly VRObject _obj;
         internal readonly DcmVRHandle _dcmtk;
 
+        public DcmVR(DcmEVR evr)
+        {
+            _obj = new VRObject();
+            _dcmtk = new DcmVRHandle(_obj);
+            InitObj(evr);
+        }
+
+        /// <summary>
+        /// The native VR is constructed by setting its enumerated value.
+        /// </summary>
+        private unsafe void InitObj(DcmEVR evr)
+        {
+            global::DcmVR* allocated = (global::DcmVR*)Module1.@new(4u);
+            bool constructed = false;
+            try
+            {
+                if (allocated != null)
+                {
+                    Module1.SetVRType(allocated, (global::DcmEVR)(evr));
+                }
+                constructed = true;
+            }
+            finally
+            {
+                if (!constructed)
+                {
+                    Module1.delete(allocated, 4u);
+                }
+            }
+            _obj.pObj = allocated;
+            System.GC.KeepAlive(this);
+        }
+
 
         /// <summary>
         /// sets the value representation from the given enumerated value

@@ -27,6 +27,29 @@ namespace DCMTK.NET {
 		}
 		private protected readonly DCMTK.NET._internal.DicomDirHandle _obj;
 		internal readonly DCMTK.NET._internal.DicomDirHolder _dcmtk;
+		public DicomDirInterface() {
+			_obj = new DCMTK.NET._internal.DicomDirHandle();
+			_dcmtk = new DCMTK.NET._internal.DicomDirHolder();
+			InitObj();
+		}
+		private unsafe void InitObj() {
+			global::DicomDirInterface* allocated = (global::DicomDirInterface*)Module1.@new(32u);
+			bool constructed = false;
+			global::DicomDirInterface* result = null;
+			try {
+				if (allocated != null) {
+					result = Module1.SetDicomDirValue(allocated);
+				}
+				constructed = true;
+			} finally {
+				if (!constructed) {
+					Module1.delete(allocated, 32u);
+				}
+			}
+			_obj.pObj = result;
+			_dcmtk.set_obj(_obj);
+			GC.KeepAlive(this);
+		}
 		public unsafe void cleanup() {
 			Module1.ClearDicomDirInterface(_dcmtk.obj());
 			GC.KeepAlive(this);

@@ -15,6 +15,16 @@ namespace DCMTK.NET {
         private protected readonly ConditionObject _obj;
         internal readonly OFConditionHandle _dcmtk;
 
+        /// <summary>
+        /// Takes over a condition that a native call returned.
+        /// </summary>
+        internal unsafe OFCondition(global::OFCondition* condition)
+        {
+            _obj = new ConditionObject();
+            _obj.pObj = condition;
+            _dcmtk = new OFConditionHandle(_obj);
+        }
+
 
         public void Placeholder()
         {

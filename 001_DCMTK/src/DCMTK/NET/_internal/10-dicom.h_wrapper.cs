@@ -47,6 +47,41 @@ namespace DCMTK.NET
     public class DcmDictEntry : DcmTagKey
     {
         internal readonly _internal.DcmDictEntryHandle _dcmtk;
+        public DcmDictEntry(ushort g, ushort e, DcmVR vr, string name, string standardVersion, string privateCreator) : base()
+        {
+            _dcmtk = new _internal.DcmDictEntryHandle();
+            InitObj(g, e, vr, name, standardVersion, privateCreator);
+        }
+        private unsafe void InitObj(ushort g, ushort e, DcmVR vr, string name, string standardVersion, string privateCreator)
+        {
+            // The native constructor copies the three strings, so the temporary ANSI copies are
+            // freed again here.
+            var allocated = (global::DcmDictEntry*)Module1.@new(56u);
+            bool constructed = false;
+            global::DcmDictEntry* result = null;
+            var strings = new[] { Marshal.StringToHGlobalAnsi(name), Marshal.StringToHGlobalAnsi(standardVersion), Marshal.StringToHGlobalAnsi(privateCreator) };
+            try
+            {
+                if (allocated != null)
+                {
+                    result = Module1.SetDictEntryValue(allocated, g, e, vr._dcmtk.GetVR(), (sbyte*)strings[0], (sbyte*)strings[1], (sbyte*)strings[2]);
+                }
+                constructed = true;
+            }
+            finally
+            {
+                foreach (var s in strings)
+                    Marshal.FreeHGlobal(s);
+                if (!constructed)
+                {
+                    Module1.delete((void*)allocated, 56u);
+                }
+            }
+            _obj.pObj = (global::DcmTagKey*)result;
+            _dcmtk.set_obj(_obj);
+            GC.KeepAlive(vr);
+            GC.KeepAlive(this);
+        }
         public unsafe DcmEVR getEVR()
         {
             // Every getter reads a fixed byte offset (16, 20, 32, 48) in the native entry. These
@@ -110,6 +145,12 @@ namespace DCMTK.NET
     {
         private protected readonly _internal.HashDictHandle _obj;
         internal readonly _internal.DcmHashDictHandle _dcmtk;
+        public DcmHashDict(int hashTabLen)
+        {
+            _obj = new _internal.HashDictHandle();
+            _dcmtk = new _internal.DcmHashDictHandle();
+            InitObj(hashTabLen);
+        }
         private unsafe void InitObj(int hashTabLen)
         {
             // The 20-byte block holds five 32-bit slots, all zeroed before SetHashDictSize runs.
@@ -213,6 +254,12 @@ namespace DCMTK.NET
     {
         private protected readonly _internal.HashDictIteratorHandle _obj;
         internal readonly _internal.DcmHashDictIteratorHandle _dcmtk;
+        public DcmHashDictIterator(DcmHashDict d, [MarshalAs(UnmanagedType.U1)] bool atEnd)
+        {
+            _obj = new _internal.HashDictIteratorHandle();
+            _dcmtk = new _internal.DcmHashDictIteratorHandle();
+            InitObj(d, atEnd);
+        }
         private unsafe void InitObj(DcmHashDict d, [MarshalAs(UnmanagedType.U1)] bool atEnd)
         {
             // The 16-byte iterator holds ints at offsets 0, 4 and 12 and a flag byte at offset 8.
@@ -846,6 +893,12 @@ namespace DCMTK.NET
     {
         private protected readonly _internal.InputStreamHandle _obj;
         internal readonly _internal.DcmInputStreamHandle _dcmtk;
+
+        private protected unsafe DcmInputStream()
+        {
+            _obj = new _internal.InputStreamHandle(null);
+            _dcmtk = new _internal.DcmInputStreamHandle(_obj);
+        }
 
         public void NoOpInputStream()
         {

@@ -1,0 +1,269 @@
+// Stand-in for the native DCMTK toolkit (see Module1.cs): the hash dictionary, its iterator and the
+// data dictionary with its dictionary-file reader.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
+
+internal static unsafe partial class Module1
+{
+    private class HashEntry
+    {
+        public IntPtr Entry;
+        public uint Key;        // group << 16 | element, copied at put so that no entry is read again
+        public string Creator;
+    }
+
+    // DcmHashDict: five int slots; 0 its id, 1 the table length, 2 and 3 the lowest and highest
+    // bucket used, 4 the entry count
+    private class HashDictState
+    {
+        public readonly List<HashEntry> Entries = new List<HashEntry>();
+    }
+
+    private static readonly Dictionary<int, IntPtr> HashDictIds = new Dictionary<int, IntPtr>();
+    private static readonly Dictionary<IntPtr, HashDictState> HashDicts = new Dictionary<IntPtr, HashDictState>();
+    private static int _nextHashDictId;
+
+    private static HashDictState HashDictOf(DcmHashDict* dict)
+    {
+        lock (Sync)
+            return HashDicts[(IntPtr)dict];
+    }
+
+    internal static void SetHashDictSize(DcmHashDict* dict, int hashTabLen)
+    {
+        lock (Sync)
+        {
+            int id = ++_nextHashDictId;
+            HashDictIds[id] = (IntPtr)dict;
+            HashDicts[(IntPtr)dict] = new HashDictState();
+            ((int*)dict)[0] = id;
+            ((int*)dict)[1] = hashTabLen > 0 ? hashTabLen : 1;
+        }
+    }
+
+    private static void UpdateCounters(DcmHashDict* dict, HashDictState state)
+    {
+        var buckets = state.Entries.Select(e => (int)(e.Key % (uint)((int*)dict)[1])).ToList();
+        ((int*)dict)[2] = buckets.Count == 0 ? 0 : buckets.Min();
+        ((int*)dict)[3] = buckets.Count == 0 ? 0 : buckets.Max();
+        ((int*)dict)[4] = state.Entries.Count;
+    }
+
+    // DcmHashDict::put: an entry with the same tag and creator takes the place of the one before
+    internal static void AddHashDictEntry(DcmHashDict* dict, DcmDictEntry* entry)
+    {
+        var state = HashDictOf(dict);
+        var creator = Bytestring(*(sbyte**)((byte*)entry + 48));
+        var item = new HashEntry { Entry = (IntPtr)entry, Key = (uint)entry->group << 16 | entry->element, Creator = creator };
+        int index = state.Entries.FindIndex(e => e.Key == item.Key && e.Creator == creator);
+        if (index < 0)
+            state.Entries.Add(item);
+        else
+        {
+            ReleaseEntry(dict, state.Entries[index].Entry);
+            state.Entries[index] = item;
+        }
+        UpdateCounters(dict, state);
+    }
+
+    // Entries that the stand-in made (from files) belong to their dictionary; others to their wrapper
+    private static void ReleaseEntry(void* dict, IntPtr entry)
+    {
+        bool owned;
+        lock (Sync)
+            owned = Owned.TryGetValue((IntPtr)dict, out var list) && list.Contains(entry);
+        if (owned)
+        {
+            Disown(dict, entry);
+            Free(entry);
+        }
+    }
+
+    // DcmHashDict::clear
+    internal static void ResetHashDict(DcmHashDict* dict)
+    {
+        var state = HashDictOf(dict);
+        state.Entries.ForEach(e => ReleaseEntry(dict, e.Entry));
+        state.Entries.Clear();
+        UpdateCounters(dict, state);
+    }
+
+    // ~DcmHashDict
+    internal static void ClearHashDict(DcmHashDict* dict)
+    {
+        ResetHashDict(dict);
+        lock (Sync)
+        {
+            HashDictIds.Remove(((int*)dict)[0]);
+            HashDicts.Remove((IntPtr)dict);
+        }
+    }
+
+    // DcmHashDictIterator: slot 0 and 3 the dictionary's id, slot 1 the position, byte 8 set while
+    // it walks a dictionary; == compares slots 1 and 3
+    internal static void InitHashDictIterator(DcmHashDictIterator* iterator, DcmHashDict* dict, bool atEnd)
+    {
+        ((int*)iterator)[0] = ((int*)dict)[0];
+        ((int*)iterator)[1] = atEnd ? ((int*)dict)[4] : 0;
+        ((byte*)iterator)[8] = 1;
+        ((int*)iterator)[3] = ((int*)dict)[0];
+    }
+
+    // ++: one entry on, up to the end
+    internal static void ResetHashDictIterator(DcmHashDictIterator* iterator)
+    {
+        IntPtr dict;
+        lock (Sync)
+            if (!HashDictIds.TryGetValue(((int*)iterator)[3], out dict))
+                return;
+        if (((int*)iterator)[1] < ((int*)dict)[4])
+            ((int*)iterator)[1]++;
+    }
+
+    // !=
+    internal static bool operator_bool_DcmHashDictIterator(DcmHashDictIterator* x, DcmHashDictIterator* y) =>
+        ((int*)x)[1] != ((int*)y)[1] || ((int*)x)[3] != ((int*)y)[3];
+
+    // DcmDataDictionary: its hash dictionary of normal entries at 0 (count at 16), the repeating
+    // entries' list at 20 (count at 28), the skeleton count at 32 and the loaded flag at 36
+    private class DataDictState
+    {
+        public readonly List<IntPtr> Repeating = new List<IntPtr>();
+    }
+
+    private static readonly Dictionary<IntPtr, DataDictState> DataDicts = new Dictionary<IntPtr, DataDictState>();
+
+    private static DataDictState DataDictOf(DcmDataDictionary* dict)
+    {
+        lock (Sync)
+        {
+            if (!DataDicts.TryGetValue((IntPtr)dict, out var state))
+            {
+                DataDicts[(IntPtr)dict] = state = new DataDictState();
+                SetHashDictSize((DcmHashDict*)dict, 2047);
+            }
+            return state;
+        }
+    }
+
+    // DcmDataDictionary::reloadDictionaries: the skeleton, then the files that DCMDICTPATH names.
+    // There is no built-in dictionary compiled into the stand-in.
+    internal static bool LoadDictionary(DcmDataDictionary* dict, bool loadBuiltin, bool loadExternal)
+    {
+        ResetDictionary(dict);
+        AddFileEntry(dict, 0xFFFE, 0xE000, 0xFFFE, 0xE000, DcmEVR.EVR_na, "Item", null);
+        AddFileEntry(dict, 0xFFFE, 0xE00D, 0xFFFE, 0xE00D, DcmEVR.EVR_na, "ItemDelimitationItem", null);
+        AddFileEntry(dict, 0xFFFE, 0xE0DD, 0xFFFE, 0xE0DD, DcmEVR.EVR_na, "SequenceDelimitationItem", null);
+        AddFileEntry(dict, 0x0000, 0x0000, 0xFFFF, 0x0000, DcmEVR.EVR_UL, "GenericGroupLength", null);
+        ((int*)dict)[8] = ((int*)dict)[4] + ((int*)dict)[7];
+        bool result = true;
+        if (loadExternal)
+            foreach (var file in (Environment.GetEnvironmentVariable("DCMDICTPATH") ?? "").Split(new[] { Path.PathSeparator }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                var name = Marshal.StringToHGlobalAnsi(file);
+                result &= ReadDictionaryFile(dict, (sbyte*)name, true);
+                Marshal.FreeHGlobal(name);
+            }
+        return result;
+    }
+
+    // DcmDataDictionary::clear
+    internal static void ResetDictionary(DcmDataDictionary* dict)
+    {
+        var state = DataDictOf(dict);
+        ResetHashDict((DcmHashDict*)dict);
+        state.Repeating.ForEach(e => ReleaseEntry(dict, e));
+        state.Repeating.Clear();
+        ((int*)dict)[7] = 0;
+        ((int*)dict)[8] = 0;
+        ((byte*)dict)[36] = 0;
+    }
+
+    // ~DcmDataDictionary
+    internal static void ClearDictionary(DcmDataDictionary* dict)
+    {
+        ResetDictionary(dict);
+        ClearHashDict((DcmHashDict*)dict);
+        lock (Sync)
+            DataDicts.Remove((IntPtr)dict);
+    }
+
+    internal static void AddDictEntry(DcmDataDictionary* dict, DcmDictEntry* entry)
+    {
+        DataDictOf(dict);
+        AddHashDictEntry((DcmHashDict*)dict, entry);
+    }
+
+    // An entry made here from its ranges: a range of groups or elements makes it a repeating entry
+    private static void AddFileEntry(DcmDataDictionary* dict, ushort group, ushort element, ushort upperGroup, ushort upperElement, DcmEVR evr, string name, string creator)
+    {
+        var state = DataDictOf(dict);
+        var entry = (DcmDictEntry*)@new(56u);
+        Own(dict, (IntPtr)entry);
+        var vr = (int)evr;
+        var texts = new[] { Marshal.StringToHGlobalAnsi(name), Marshal.StringToHGlobalAnsi(creator) };
+        SetDictEntryValue(entry, group, element, (DcmVR*)&vr, (sbyte*)texts[0], null, (sbyte*)texts[1]);
+        Array.ForEach(texts, Marshal.FreeHGlobal);
+        if (group == upperGroup && element == upperElement)
+            AddHashDictEntry((DcmHashDict*)dict, entry);
+        else
+        {
+            state.Repeating.Add((IntPtr)entry);
+            ((int*)dict)[7] = state.Repeating.Count;
+        }
+    }
+
+    private static readonly Regex DictionaryTag = new Regex("^\\(([0-9A-Fa-fx]{4}),(?:\"([^\"]*)\",)?([0-9A-Fa-fx]{2}|[0-9A-Fa-fx]{4})\\)$");
+
+    // DcmDataDictionary::loadDictionary: lines "(gggg,eeee)<TAB>VR<TAB>Name<TAB>VM<TAB>Version",
+    // '#' comments; x digits make a repeating entry, "(gggg,\"creator\",ee)" a private one. A bad line
+    // makes the result false; the good lines stay loaded.
+    internal static bool ReadDictionaryFile(DcmDataDictionary* dict, sbyte* fileName, bool errorIfAbsent)
+    {
+        var path = Bytestring(fileName);
+        if (!File.Exists(path))
+            return !errorIfAbsent;
+        bool good = true;
+        foreach (var raw in File.ReadAllLines(path))
+        {
+            var line = raw.Trim();
+            if (line.Length == 0 || line[0] == '#')
+                continue;
+            var fields = line.Split(new[] { '\t' }, StringSplitOptions.RemoveEmptyEntries);
+            var tag = fields.Length >= 3 ? DictionaryTag.Match(fields[0].Trim()) : Match.Empty;
+            if (!tag.Success || !Enum.TryParse("EVR_" + fields[1].Trim(), out DcmEVR evr) || !Enum.IsDefined(typeof(DcmEVR), evr))
+            {
+                good = false;
+                continue;
+            }
+            string g = tag.Groups[1].Value, e = tag.Groups[3].Value;
+            AddFileEntry(dict, Hex(g, '0'), Hex(e, '0'), Hex(g, 'f'), Hex(e, 'f'), evr, fields[2].Trim(),
+                tag.Groups[2].Success ? tag.Groups[2].Value : null);
+            if (fields.Length > 4)
+            {
+                // The standard version is the fifth field
+                var entry = (void*)LastEntry(dict);
+                var version = Marshal.StringToHGlobalAnsi(fields[4].Trim());
+                *(sbyte**)((byte*)entry + 32) = CopyString(entry, (sbyte*)version);
+                Marshal.FreeHGlobal(version);
+            }
+            ((byte*)dict)[36] = 1;
+        }
+        return good;
+    }
+
+    private static IntPtr LastEntry(DcmDataDictionary* dict)
+    {
+        lock (Sync)
+        {
+            var owned = Owned[(IntPtr)dict];
+            return owned[owned.Count - 1];
+        }
+    }
+
+    private static ushort Hex(string digits, char x) => Convert.ToUInt16(digits.Replace('x', x), 16);
+}
