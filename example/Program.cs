@@ -5,6 +5,7 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Text;
 using System.Threading;
+using DCMTK.NET;
 using MelnoRix;
 using MelnoRix.Entities;
 
@@ -42,6 +43,13 @@ namespace Example
             var viewer = data.DownloadViewerAsync(access, CancellationToken.None, output, (kind, value) => { }).Result;
             Console.WriteLine("Viewer saved as " + viewer);
 
+            // The study file 1 of the server's data, rendered through DCMTK.NET
+            var study = Path.Combine(output, "F1.dcm");
+            using (var file = File.Create(study))
+                data.DownloadFileAsync(access, 1, false, CancellationToken.None, file, (kind, value) => { }).Wait();
+            var pgm = Path.Combine(output, "F1.pgm");
+            Console.WriteLine(RenderToPgm(study, pgm) ? "DICOM image rendered to " + pgm : "No image in " + study);
+
             var png = Path.Combine(output, "annotations.png");
             using (var bitmap = new Bitmap(200, 150))
             using (var graphics = Graphics.FromImage(bitmap))
@@ -55,6 +63,29 @@ namespace Example
             }
             Console.WriteLine("Annotations drawn to " + png);
             return 0;
+        }
+
+        // A Part 10 file (preamble, "DICM", then little endian explicit VR) or a bare dataset of implicit VR
+        private static bool RenderToPgm(string dicomFile, string pgmFile)
+        {
+            var head = new byte[132];
+            using (var file = File.OpenRead(dicomFile))
+                file.Read(head, 0, head.Length);
+            bool part10 = Encoding.ASCII.GetString(head, 128, 4) == "DICM";
+            var xfer = part10 ? E_TransferSyntax.EXS_LittleEndianExplicit : E_TransferSyntax.EXS_LittleEndianImplicit;
+            using (var dataset = new DcmItem())
+            using (var stream = new DcmInputFileStream(dicomFile, part10 ? 132 : 0))
+            {
+                dataset.read(stream, xfer);
+                using (var image = new DicomImage(dataset, xfer))
+                {
+                    if (image.getWindowCount() > 0)
+                        image.setWindow(0u);
+                    else
+                        image.setMinMaxWindow();
+                    return image.writeRawPPM(pgmFile) == 1;
+                }
+            }
         }
     }
 }
