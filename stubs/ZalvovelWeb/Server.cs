@@ -106,7 +106,7 @@ namespace ZalvovelWeb
             }
             finally
             {
-                try { response.Close(); } catch (HttpListenerException) { }
+                try { response.Close(); } catch (Exception) { }   // the client may have gone already
             }
         }
 

@@ -155,10 +155,10 @@ internal static unsafe partial class Module1
     internal static bool LoadDictionary(DcmDataDictionary* dict, bool loadBuiltin, bool loadExternal)
     {
         ResetDictionary(dict);
-        AddFileEntry(dict, 0xFFFE, 0xE000, 0xFFFE, 0xE000, DcmEVR.EVR_na, "Item", null);
-        AddFileEntry(dict, 0xFFFE, 0xE00D, 0xFFFE, 0xE00D, DcmEVR.EVR_na, "ItemDelimitationItem", null);
-        AddFileEntry(dict, 0xFFFE, 0xE0DD, 0xFFFE, 0xE0DD, DcmEVR.EVR_na, "SequenceDelimitationItem", null);
-        AddFileEntry(dict, 0x0000, 0x0000, 0xFFFF, 0x0000, DcmEVR.EVR_UL, "GenericGroupLength", null);
+        AddFileEntry(dict, 0xFFFE, 0xE000, 0xFFFE, 0xE000, DcmEVR.EVR_na, "Item", null, null);
+        AddFileEntry(dict, 0xFFFE, 0xE00D, 0xFFFE, 0xE00D, DcmEVR.EVR_na, "ItemDelimitationItem", null, null);
+        AddFileEntry(dict, 0xFFFE, 0xE0DD, 0xFFFE, 0xE0DD, DcmEVR.EVR_na, "SequenceDelimitationItem", null, null);
+        AddFileEntry(dict, 0x0000, 0x0000, 0xFFFF, 0x0000, DcmEVR.EVR_UL, "GenericGroupLength", null, null);
         ((int*)dict)[8] = ((int*)dict)[4] + ((int*)dict)[7];
         bool result = true;
         if (loadExternal)
@@ -199,14 +199,14 @@ internal static unsafe partial class Module1
     }
 
     // An entry made here from its ranges: a range of groups or elements makes it a repeating entry
-    private static void AddFileEntry(DcmDataDictionary* dict, ushort group, ushort element, ushort upperGroup, ushort upperElement, DcmEVR evr, string name, string creator)
+    private static void AddFileEntry(DcmDataDictionary* dict, ushort group, ushort element, ushort upperGroup, ushort upperElement, DcmEVR evr, string name, string version, string creator)
     {
         var state = DataDictOf(dict);
         var entry = (DcmDictEntry*)@new(56u);
         Own(dict, (IntPtr)entry);
         var vr = (int)evr;
-        var texts = new[] { Marshal.StringToHGlobalAnsi(name), Marshal.StringToHGlobalAnsi(creator) };
-        SetDictEntryValue(entry, group, element, (DcmVR*)&vr, (sbyte*)texts[0], null, (sbyte*)texts[1]);
+        var texts = new[] { Marshal.StringToHGlobalAnsi(name), Marshal.StringToHGlobalAnsi(version), Marshal.StringToHGlobalAnsi(creator) };
+        SetDictEntryValue(entry, group, element, (DcmVR*)&vr, (sbyte*)texts[0], (sbyte*)texts[1], (sbyte*)texts[2]);
         Array.ForEach(texts, Marshal.FreeHGlobal);
         if (group == upperGroup && element == upperElement)
             AddHashDictEntry((DcmHashDict*)dict, entry);
@@ -242,27 +242,10 @@ internal static unsafe partial class Module1
             }
             string g = tag.Groups[1].Value, e = tag.Groups[3].Value;
             AddFileEntry(dict, Hex(g, '0'), Hex(e, '0'), Hex(g, 'f'), Hex(e, 'f'), evr, fields[2].Trim(),
-                tag.Groups[2].Success ? tag.Groups[2].Value : null);
-            if (fields.Length > 4)
-            {
-                // The standard version is the fifth field
-                var entry = (void*)LastEntry(dict);
-                var version = Marshal.StringToHGlobalAnsi(fields[4].Trim());
-                *(sbyte**)((byte*)entry + 32) = CopyString(entry, (sbyte*)version);
-                Marshal.FreeHGlobal(version);
-            }
+                fields.Length > 4 ? fields[4].Trim() : null, tag.Groups[2].Success ? tag.Groups[2].Value : null);
             ((byte*)dict)[36] = 1;
         }
         return good;
-    }
-
-    private static IntPtr LastEntry(DcmDataDictionary* dict)
-    {
-        lock (Sync)
-        {
-            var owned = Owned[(IntPtr)dict];
-            return owned[owned.Count - 1];
-        }
     }
 
     private static ushort Hex(string digits, char x) => Convert.ToUInt16(digits.Replace('x', x), 16);
