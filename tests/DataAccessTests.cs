@@ -107,7 +107,7 @@ namespace Tests
 
             var badUrl = StartServer(WriteData(Path.Combine(_dataDir, "bad"), ".."));
             var error = Assert.Throws<AggregateException>(() => _access.DownloadViewerAsync(Access(badUrl), CancellationToken.None, destDir, (k, v) => { }).Wait());
-            Assert.IsType<HttpRequestException>(error.InnerException);
+            Assert.Equal("Invalid viewer file name", Assert.IsType<HttpRequestException>(error.InnerException).Message);
         }
 
         [Fact]

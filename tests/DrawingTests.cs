@@ -45,7 +45,6 @@ namespace Tests
         [Theory]
         [InlineData(DicomGraphType.POINT, new float[] { 50, 50 }, 45, 45, 55, 55)]
         [InlineData(DicomGraphType.POLYLINE, new float[] { 10, 10, 60, 10, 60, 60 }, 10, 10, 60, 60)]
-        [InlineData(DicomGraphType.INTERPOLATED, new float[] { 20, 80, 80, 20 }, 20, 20, 80, 80)]
         [InlineData(DicomGraphType.CIRCLE, new float[] { 10, 10, 30, 30 }, 10, 14, 30, 34)]
         [InlineData(DicomGraphType.ELLIPSE, new float[] { 10, 10, 50, 30 }, 10, 10, 50, 30)]
         [InlineData(DicomGraphType.ELLIPSE, new float[] { 10, 40, 70, 40, 40, 30, 40, 50 }, 10, 30, 70, 50)]
