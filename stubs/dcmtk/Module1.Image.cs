@@ -58,6 +58,8 @@ internal static unsafe partial class Module1
         public List<Overlay> Overlays = new List<Overlay>();
         public byte[] LastOutput;
         public int LastBits;
+        public IntPtr OutputBuffer;                                         // what getOutputData() handed out last
+        public Dictionary<string, IntPtr> Texts = new Dictionary<string, IntPtr>();   // strings handed out
     }
 
     private static readonly Dictionary<int, ImageState> Images = new Dictionary<int, ImageState>();
@@ -397,10 +399,14 @@ internal static unsafe partial class Module1
     // Strings handed to the wrapper stay with the image block until it is freed
     private static sbyte* NativeText(DicomImage* image, string text)
     {
-        if (text == null)
+        var state = ImageOf(image);
+        if (state == null || text == null)
             return null;
-        var copy = Marshal.StringToHGlobalAnsi(text);
-        Own(image, copy);
+        if (!state.Texts.TryGetValue(text, out var copy))
+        {
+            state.Texts[text] = copy = Marshal.StringToHGlobalAnsi(text);
+            Own(image, copy);
+        }
         return (sbyte*)copy;
     }
 
@@ -673,15 +679,19 @@ internal static unsafe partial class Module1
         return output;
     }
 
+    // The buffer belongs to the image and is taken back at the next call
     internal static void* GetOutputData(DicomImage* image, int bits, uint frame, int planar)
     {
-        var output = OutputBytes(ImageOf(image), bits, frame, planar);
+        var state = ImageOf(image);
+        var output = OutputBytes(state, bits, frame, planar);
         if (output == null)
             return null;
-        var buffer = Marshal.AllocHGlobal(output.Length);
-        Marshal.Copy(output, 0, buffer, output.Length);
-        Own(image, buffer);
-        return (void*)buffer;
+        Disown(image, state.OutputBuffer);
+        Free(state.OutputBuffer);
+        state.OutputBuffer = Marshal.AllocHGlobal(output.Length);
+        Marshal.Copy(output, 0, state.OutputBuffer, output.Length);
+        Own(image, state.OutputBuffer);
+        return (void*)state.OutputBuffer;
     }
 
     internal static int GetOutputData(DicomImage* image, void* buffer, uint size, int bits, uint frame, int planar)
