@@ -50,15 +50,18 @@ namespace Tests
             return dir;
         }
 
+        private static string FreeUrl()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
+            return url;
+        }
+
         private string StartServer(string dataDir, string redirect = null, string url = null)
         {
-            if (url == null)
-            {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-                probe.Stop();
-            }
+            url = url ?? FreeUrl();
             var server = new Server(url, dataDir, redirect, 5, 9);
             server.Start();
             _servers.Add(server);
@@ -148,10 +151,7 @@ namespace Tests
             Assert.Equal(_url, access.ServerUrl);
             Assert.Equal("report", System.Text.Encoding.UTF8.GetString(copy.ToArray()));
 
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var self = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-            probe.Stop();
+            var self = FreeUrl();
             StartServer(_dataDir, self, self);
             var error = Assert.Throws<AggregateException>(() => _access.GetBackupFiles(Access(self), new BackupParam()));
             Assert.IsType<WebException>(error.InnerException);
