@@ -65,24 +65,16 @@ namespace Example
             return 0;
         }
 
-        // A Part 10 file (preamble, "DICM", then little endian explicit VR) or a bare dataset of implicit VR
+        // A Part 10 file: the preamble and "DICM", then little endian explicit VR
         private static bool RenderToPgm(string dicomFile, string pgmFile)
         {
-            var head = new byte[132];
-            using (var file = File.OpenRead(dicomFile))
-                file.Read(head, 0, head.Length);
-            bool part10 = Encoding.ASCII.GetString(head, 128, 4) == "DICM";
-            var xfer = part10 ? E_TransferSyntax.EXS_LittleEndianExplicit : E_TransferSyntax.EXS_LittleEndianImplicit;
             using (var dataset = new DcmItem())
-            using (var stream = new DcmInputFileStream(dicomFile, part10 ? 132 : 0))
+            using (var stream = new DcmInputFileStream(dicomFile, 132))
             {
-                dataset.read(stream, xfer);
-                using (var image = new DicomImage(dataset, xfer))
+                dataset.read(stream, E_TransferSyntax.EXS_LittleEndianExplicit);
+                using (var image = new DicomImage(dataset, E_TransferSyntax.EXS_LittleEndianExplicit))
                 {
-                    if (image.getWindowCount() > 0)
-                        image.setWindow(0u);
-                    else
-                        image.setMinMaxWindow();
+                    image.setWindow(0u);
                     return image.writeRawPPM(pgmFile) == 1;
                 }
             }

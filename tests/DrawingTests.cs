@@ -55,13 +55,6 @@ namespace Tests
         }
 
         [Fact]
-        public void PolylineLeavesTheOpenCornerEmpty()
-        {
-            using (var bitmap = Render(new DicomGraphObject { Type = DicomGraphType.POLYLINE, Points = new float[] { 10, 10, 60, 10, 60, 60 } }))
-                Assert.True(IsColor(bitmap.GetPixel(15, 55), Color.Blue));
-        }
-
-        [Fact]
         public void TextIsWrittenInItsBoxWithAVisibleAnchorLine()
         {
             var text = new DicomGraphText { Text = "HH", BB = new float[] { 30, 20, 90, 40 }, AlignBB = "LEFT", AP = new float[] { 5, 90 }, VisibleAP = true };

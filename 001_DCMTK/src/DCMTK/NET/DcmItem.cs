@@ -4,7 +4,7 @@ using DCMTK.NET._internal;
 
 namespace DCMTK.NET
 {
-    /// <summary>A dataset item: a list of elements, of undefined length</summary>
+    /// <summary>Dcm 数据项</summary>
     public class DcmItem : DcmObject
     {
         internal readonly ItemHandle _dcmtk;

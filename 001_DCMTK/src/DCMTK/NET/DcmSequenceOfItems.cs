@@ -51,7 +51,7 @@ namespace DCMTK.NET
         /// <summary>插入项目</summary>
         public virtual OFCondition insert(DcmItem item) => this.insert(item, uint.MaxValue, false);
 
-        /// <summary>插入项目: before or after the item at position where (past the end: appended)</summary>
+        /// <summary>在指定位置插入项目</summary>
         public virtual unsafe OFCondition insert(DcmItem item, uint where, bool before)
         {
             var ret = new OFCondition(Module1.InsertItem(this._dcmtk.NativePointer(), item._dcmtk.op_Implicit(), where, before));

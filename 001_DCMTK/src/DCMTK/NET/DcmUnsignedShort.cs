@@ -4,7 +4,7 @@ using DCMTK.NET._internal;
 
 namespace DCMTK.NET
 {
-    /// <summary>An element of VR US: 16-bit unsigned values</summary>
+    /// <summary>Dcm 无符号短整数</summary>
     public class DcmUnsignedShort : DcmElement
     {
         internal readonly UnsignedShortHandle _dcmtk;

@@ -141,10 +141,6 @@ namespace DCMTK.NET._internal {
         }
       }
     }
-    internal unsafe LossyParameterHandle() {
-      pObj = null;
-      bFree = true;
-    }
     public virtual unsafe void* get_obj() {
       return pObj;
     }
@@ -160,8 +156,6 @@ namespace DCMTK.NET._internal {
 
   internal class LossyParameterHolder : IDisposable {
     private _i_dcmtk_object_container _obj;
-    internal LossyParameterHolder() { _obj = null; }
-    internal void set_obj(_i_dcmtk_object_container obj) { _obj = obj; }
     [HandleProcessCorruptedStateExceptions]
     protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0) {
       _obj = null;
