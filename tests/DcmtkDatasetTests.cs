@@ -72,6 +72,37 @@ namespace Tests
         }
 
         [Fact]
+        public void ImplicitElementsTakeTheirVRFromTheDataDictionary()
+        {
+            // The global data dictionary is dicom.dic, which DCMDICTPATH names (Tests.runsettings)
+            var file = new DicomFile(false);
+            int rest = file.Text(0x0010, 0x0010, "PN", "Müller^H") + 8;
+            file.Text(0x0008, 0x0054, "AE", "STÄTION");
+            file.UShorts(0x6002, 0x0010, 4);     // OverlayRows, even groups: US
+            file.UShorts(0x6001, 0x0010, 4);     // odd group: no entry, UN
+            file.UShorts(0x0011, 0x1001, 4);     // odd group, any element: SH
+            file.UShorts(0x0012, 0x1001, 4);     // even group: no entry, UN
+            var path = file.Save();
+            using (var dataset = new DcmItem())
+            using (var remainder = new DcmItem())
+            {
+                dataset.read(new DcmInputFileStream(path), E_TransferSyntax.EXS_LittleEndianImplicit);
+                Assert.True(dataset.containsExtendedCharacters());
+                // Counted in the explicit syntax, the two UN elements have 12-byte headers
+                uint length = (uint)file.Length + 8;
+                Assert.Equal(length, dataset.getLength(E_TransferSyntax.EXS_LittleEndianExplicit, E_EncodingType.EET_UndefinedLength));
+                // A second read reads nothing more
+                dataset.read(new DcmInputFileStream(path), E_TransferSyntax.EXS_LittleEndianImplicit);
+                Assert.Equal(length, dataset.getLength(E_TransferSyntax.EXS_LittleEndianExplicit, E_EncodingType.EET_UndefinedLength));
+
+                // Without the name, only the AE holds extended characters: a VR that the character set doesn't affect
+                remainder.read(new DcmInputFileStream(path, rest), E_TransferSyntax.EXS_LittleEndianImplicit);
+                Assert.False(remainder.containsExtendedCharacters());
+                Assert.True(remainder.containsExtendedCharacters(true));
+            }
+        }
+
+        [Fact]
         public void ElementsReadTheirValues()
         {
             var written = Write(true, "Müller^Hans");
@@ -118,7 +149,6 @@ namespace Tests
             using (var tag = new DcmTag(0x0008, 0x1115))
             using (var sequence = new DcmSequenceOfItems(tag, Undefined, false))
             using (var empty = new DcmSequenceOfItems(tag, Undefined, false))
-            using (var item = new DcmItem())
             {
                 sequence.read(new DcmInputFileStream(written.Path, written.Sequence), E_TransferSyntax.EXS_LittleEndianExplicit);
                 Assert.False(sequence.isEmpty());
@@ -127,12 +157,15 @@ namespace Tests
 
                 Assert.True(empty.isEmpty());
                 Assert.Equal(0u, empty.getLength());
-                empty.insert(item);
+                // The sequence owns an inserted item: disposing its wrapper leaves it there
+                using (var item = new DcmItem())
+                    empty.insert(item);
                 Assert.False(empty.isEmpty());
                 Assert.Equal(16u, empty.getLength(E_TransferSyntax.EXS_LittleEndianExplicit, E_EncodingType.EET_UndefinedLength));
                 Assert.Equal(8u, empty.getLength(E_TransferSyntax.EXS_LittleEndianExplicit, E_EncodingType.EET_ExplicitLength));
 
-                sequence.insert(item, 0, true);
+                using (var item = new DcmItem())
+                    sequence.insert(item, 0, true);
                 Assert.Equal(length + 16, sequence.getLength(E_TransferSyntax.EXS_LittleEndianExplicit, E_EncodingType.EET_UndefinedLength));
             }
         }

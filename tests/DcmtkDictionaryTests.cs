@@ -29,13 +29,8 @@ namespace Tests
             }
         }
 
-        private static string WriteDictionary()
-        {
-            var path = Path.GetTempFileName();
-            File.WriteAllText(path, "# test dictionary\n\n(0010,0010)\tPN\tPatientName\t1\tDICOM\n(0010,0020)\tLO\tPatientID\t1\tDICOM\n"
-                + "(60xx,3000)\tOW\tOverlayData\t1\tDICOM\n(0029,\"ACME 1.0\",10)\tLO\tAcmeName\t1\tPrivate\n(0028,zz10)\tUS\tBroken\t1\tDICOM\n");
-            return path;
-        }
+        // The data dictionary of the test run: DCMDICTPATH names it (Tests.runsettings)
+        private static readonly string DictionaryFile = Path.Combine(Path.GetDirectoryName(typeof(DcmtkDictionaryTests).Assembly.Location), "dicom.dic");
 
         private static void AssertCounts(DcmDataDictionary dictionary, int normal, int repeating, int skeleton, bool loaded)
         {
@@ -47,14 +42,21 @@ namespace Tests
         }
 
         [Fact]
-        public void DictionaryFileLoadsItsGoodLines()
+        public void DictionaryFileLoadsAndItsEntriesReplaceEqualOnes()
         {
-            var path = WriteDictionary();
             using (var dictionary = new DcmDataDictionary(false, false))
             {
                 AssertCounts(dictionary, 3, 1, 4, false);
+                Assert.True(dictionary.loadDictionary(DictionaryFile));
+                AssertCounts(dictionary, 6, 4, 4, true);
+                Assert.True(dictionary.loadDictionary(DictionaryFile));
+                AssertCounts(dictionary, 6, 4, 4, true);
+
+                // A bad line makes the load fail; the good lines stay loaded
+                var path = Path.GetTempFileName();
+                File.WriteAllText(path, "(0028,zz10)\tUS\tBroken\t1\tDICOM\n(6000-60FF,3000)\tOB\tOverlayData\t1\tDICOM\n(6001-o-60FF,3000)\tOW\tOddOverlayData\t1\tDICOM\n");
                 Assert.False(dictionary.loadDictionary(path));
-                AssertCounts(dictionary, 6, 2, 4, true);
+                AssertCounts(dictionary, 6, 5, 4, true);
                 Assert.False(dictionary.loadDictionary(path + ".missing"));
                 Assert.True(dictionary.loadDictionary(path + ".missing", false));
 
@@ -62,7 +64,7 @@ namespace Tests
                 using (var entry = new DcmDictEntry(0x0029, 0x1011, vr, "AcmeCode", "ACME", "ACME 1.0"))
                 {
                     dictionary.addEntry(entry);
-                    AssertCounts(dictionary, 7, 2, 4, true);
+                    AssertCounts(dictionary, 7, 5, 4, true);
                     Assert.Equal(DcmEVR.EVR_SH, entry.getEVR());
                     Assert.Equal("AcmeCode", entry.getTagName());
                     Assert.Equal("ACME", entry.getStandardVersion());
@@ -75,25 +77,28 @@ namespace Tests
         }
 
         [Fact]
-        public void ReloadReadsTheFilesOfDcmDictPath()
+        public void ReloadReadsTheFilesOfDcmDictPathAndHasNoBuiltinDictionary()
         {
-            var path = WriteDictionary();
-            Environment.SetEnvironmentVariable("DCMDICTPATH", path);
-            try
+            using (var dictionary = new DcmDataDictionary(false, true))
             {
-                using (var dictionary = new DcmDataDictionary(false, true))
-                {
-                    AssertCounts(dictionary, 6, 2, 4, true);
-                    File.WriteAllText(path, "(0008,0060)\tCS\tModality\t1\tDICOM\n");
-                    Assert.True(dictionary.reloadDictionaries(false, true));
-                    AssertCounts(dictionary, 4, 1, 4, true);
-                    Assert.True(dictionary.reloadDictionaries(false, false));
-                    AssertCounts(dictionary, 3, 1, 4, false);
-                }
+                AssertCounts(dictionary, 6, 4, 4, true);
+                Assert.False(dictionary.reloadDictionaries(true, false));
+                AssertCounts(dictionary, 3, 1, 4, false);
+                Assert.True(dictionary.reloadDictionaries(false, false));
+                AssertCounts(dictionary, 3, 1, 4, false);
             }
-            finally
+        }
+
+        [Fact]
+        public void VRNumbersOutsideTheToolkitsTableAreUnknown()
+        {
+            using (var vr = new DcmVR((DcmEVR)99))
+            using (var unknown = new DcmDictEntry(0x0010, 0x0010, vr, "A", null, null))
             {
-                Environment.SetEnvironmentVariable("DCMDICTPATH", null);
+                Assert.Equal(DcmEVR.EVR_UNKNOWN, unknown.getEVR());
+                vr.setVR(DcmEVR.EVR_UN);
+                using (var known = new DcmDictEntry(0x0010, 0x0010, vr, "A", null, null))
+                    Assert.Equal(DcmEVR.EVR_UN, known.getEVR());
             }
         }
 
@@ -151,11 +156,12 @@ namespace Tests
                 }
                 Func<bool, bool>[] disables = { dir.disableEncodingCheck, dir.disableResolutionCheck, dir.disableTransferSyntaxCheck, dir.disableConsistencyCheck };
                 Func<bool>[] checks = { dir.encodingCheck, dir.resolutionCheck, dir.transferSyntaxCheck, dir.consistencyCheck };
+                // Their argument is stored as given: false turns the check off
                 for (int i = 0; i < disables.Length; i++)
                 {
-                    Assert.True(disables[i](true));
+                    Assert.True(disables[i](false));
                     Assert.False(checks[i]());
-                    Assert.False(disables[i](false));
+                    Assert.False(disables[i](true));
                     Assert.True(checks[i]());
                 }
                 dir.cleanup();

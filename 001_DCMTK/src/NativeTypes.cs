@@ -153,7 +153,7 @@ internal enum DcmEVR
     EVR_AE = 0, EVR_AS = 1, EVR_AT = 2, EVR_CS = 3, EVR_DA = 4, EVR_DS = 5, EVR_DT = 6, EVR_FL = 7, EVR_FD = 8,
     EVR_IS = 9, EVR_LO = 10, EVR_LT = 11, EVR_OB = 12, EVR_OF = 13, EVR_OW = 14, EVR_PN = 15, EVR_SH = 16,
     EVR_SL = 17, EVR_SQ = 18, EVR_SS = 19, EVR_ST = 20, EVR_TM = 21, EVR_UI = 22, EVR_UL = 23, EVR_US = 24,
-    EVR_UT = 25, EVR_ox = 26, EVR_xs = 27, EVR_lt = 28, EVR_na = 29, EVR_up = 30, EVR_UN = 40
+    EVR_UT = 25, EVR_ox = 26, EVR_xs = 27, EVR_lt = 28, EVR_na = 29, EVR_up = 30, EVR_UNKNOWN = 39, EVR_UN = 40
 }
 
 internal enum E_TransferSyntax { EXS_LittleEndianImplicit = 0, EXS_LittleEndianExplicit = 2 }

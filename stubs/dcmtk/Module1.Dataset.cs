@@ -10,17 +10,23 @@ internal static unsafe partial class Module1
 {
     private const uint UndefinedLength = 0xFFFFFFFF;
     private static readonly string[] StringVRs = { "AE", "AS", "CS", "DA", "DS", "DT", "IS", "LO", "LT", "PN", "SH", "ST", "TM", "UC", "UI", "UR", "UT" };
-    private static readonly string[] LongVRs = { "OB", "OD", "OF", "OL", "OW", "SQ", "UC", "UN", "UR", "UT" };
+    // The string VRs that the specific character set affects
+    private static readonly string[] CharacterSetVRs = { "PN", "LO", "LT", "SH", "ST", "UC", "UT" };
+    // With the 32-bit length in the explicit syntax; ox and lt are written as OB or OW
+    private static readonly string[] LongVRs = { "OB", "OD", "OF", "OL", "OW", "SQ", "UC", "UN", "UR", "UT", "ox", "lt" };
+    // The global data dictionary, loaded at first use from the files that DCMDICTPATH names
+    private static DcmDataDictionary* _dataDictionary;
 
     private abstract class DataObject
     {
         public ushort Group, Element;
         public uint Length;   // the length to read, as constructed or as read from the stream
+        public bool Ready;    // its whole value has been read
     }
 
     private class ElementState : DataObject
     {
-        public string VR;     // null where the implicit syntax gave none
+        public string VR;
         public byte[] Value = new byte[0];
     }
 
@@ -98,7 +104,19 @@ internal static unsafe partial class Module1
     {
         var input = Get<StreamState>(stream);
         var state = Get<DataObject>(obj);
-        return Condition(input?.Data != null && state != null && Read(obj, state, input, xfer == E_TransferSyntax.EXS_LittleEndianExplicit));
+        return Condition(input?.Data != null && state != null && (state.Ready || Read(obj, state, input, xfer == E_TransferSyntax.EXS_LittleEndianExplicit)));
+    }
+
+    // The VR of an element read in the implicit syntax: the one the global data dictionary holds, else UN
+    private static string DictionaryVR(ushort group, ushort element)
+    {
+        lock (Sync)
+            if (_dataDictionary == null)
+            {
+                _dataDictionary = (DcmDataDictionary*)@new(40u);
+                LoadDictionary(_dataDictionary, true, true);
+            }
+        return FindVR(_dataDictionary, group, element)?.ToString().Substring(4) ?? "UN";
     }
 
     private static bool Read(void* block, DataObject state, StreamState input, bool explicitVR)
@@ -111,7 +129,7 @@ internal static unsafe partial class Module1
                 return false;
             element.Value = data.Skip((int)input.Position).Take((int)state.Length).ToArray();
             input.Position += state.Length;
-            return true;
+            return element.Ready = true;
         }
         bool isItem = state is ItemState;
         var children = isItem ? ((ItemState)state).Elements : ((SequenceState)state).Items;
@@ -132,6 +150,8 @@ internal static unsafe partial class Module1
             {
                 length = BitConverter.ToUInt32(data, (int)input.Position);
                 input.Position += 4;
+                if (group != 0xFFFE)
+                    vr = DictionaryVR(group, tag);
             }
             if (group == 0xFFFE && (tag == 0xE00D || tag == 0xE0DD))
                 break;
@@ -156,7 +176,7 @@ internal static unsafe partial class Module1
             if (!Read(childBlock, child, input, explicitVR))
                 return false;
         }
-        return true;
+        return state.Ready = true;
     }
 
     private static uint Length(void* block, DataObject state, bool explicitVR, bool undefined)
@@ -200,22 +220,23 @@ internal static unsafe partial class Module1
 
     internal static bool IsObjectEmpty(DcmObject* obj, bool normalize) => IsEmpty(Get<DataObject>(obj), normalize);
 
-    private static bool HasExtendedCharacters(DataObject state)
+    private static bool HasExtendedCharacters(DataObject state, bool checkAllStrings)
     {
         switch (state)
         {
             case ElementState element:
-                return StringVRs.Contains(element.VR) && element.Value.Any(b => b > 127);
+                return (checkAllStrings ? StringVRs : CharacterSetVRs).Contains(element.VR) && element.Value.Any(b => b > 127);
             case ItemState item:
-                return item.Elements.Any(e => HasExtendedCharacters(Get<DataObject>((void*)e)));
+                return item.Elements.Any(e => HasExtendedCharacters(Get<DataObject>((void*)e), checkAllStrings));
             default:
-                return ((SequenceState)state).Items.Any(i => HasExtendedCharacters(Get<DataObject>((void*)i)));
+                return ((SequenceState)state).Items.Any(i => HasExtendedCharacters(Get<DataObject>((void*)i), checkAllStrings));
         }
     }
 
-    internal static bool ContainsExtendedCharacters(DcmObject* obj, bool checkAllStrings) => HasExtendedCharacters(Get<DataObject>(obj));
+    internal static bool ContainsExtendedCharacters(DcmObject* obj, bool checkAllStrings) => HasExtendedCharacters(Get<DataObject>(obj), checkAllStrings);
 
-    // DcmSequenceOfItems::insert: before or after the item at where; past the end, appended
+    // DcmSequenceOfItems::insert: before or after the item at where; past the end, appended. The
+    // sequence owns the item from then on.
     internal static OFCondition* InsertItem(DcmSequenceOfItems* sequence, DcmItem* item, uint where, bool before)
     {
         var state = Get<SequenceState>(sequence);
@@ -223,6 +244,7 @@ internal static unsafe partial class Module1
             return Condition(false);
         int index = where >= state.Items.Count ? state.Items.Count : (int)where + (before ? 0 : 1);
         state.Items.Insert(index, (IntPtr)item);
+        Own(sequence, (IntPtr)item);
         return Condition(true);
     }
 }

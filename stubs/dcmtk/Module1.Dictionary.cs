@@ -132,7 +132,28 @@ internal static unsafe partial class Module1
     // entries' list at 20 (count at 28), the skeleton count at 32 and the loaded flag at 36
     private class DataDictState
     {
-        public readonly List<IntPtr> Repeating = new List<IntPtr>();
+        public readonly List<TagRange> Repeating = new List<TagRange>();
+    }
+
+    // The tag of a dictionary entry: a group and an element, each a value or a range whose members
+    // are even ('e'), odd ('o') or all ('u'); a private entry also has its creator
+    private class TagRange
+    {
+        public IntPtr Entry;
+        public ushort Group, UpperGroup, Element, UpperElement;
+        public char GroupRestriction = 'u', ElementRestriction = 'u';
+        public string Creator;
+
+        public bool IsRange => Group != UpperGroup || Element != UpperElement;
+
+        public bool SameAs(TagRange other) => Group == other.Group && UpperGroup == other.UpperGroup && GroupRestriction == other.GroupRestriction
+            && Element == other.Element && UpperElement == other.UpperElement && ElementRestriction == other.ElementRestriction && Creator == other.Creator;
+
+        public bool Holds(ushort group, ushort element) =>
+            In(group, Group, UpperGroup, GroupRestriction) && In(element, Element, UpperElement, ElementRestriction);
+
+        private static bool In(ushort value, ushort lower, ushort upper, char restriction) =>
+            value >= lower && value <= upper && (restriction == 'u' || (value & 1) == (restriction == 'o' ? 1 : 0));
     }
 
     private static readonly Dictionary<IntPtr, DataDictState> DataDicts = new Dictionary<IntPtr, DataDictState>();
@@ -150,17 +171,22 @@ internal static unsafe partial class Module1
         }
     }
 
+    // The entries that every dictionary holds
+    private static readonly string[] Skeleton =
+    {
+        "(FFFE,E000)\tna\tItem", "(FFFE,E00D)\tna\tItemDelimitationItem", "(FFFE,E0DD)\tna\tSequenceDelimitationItem",
+        "(0000-u-FFFF,0000)\tUL\tGenericGroupLength",
+    };
+
     // DcmDataDictionary::reloadDictionaries: the skeleton, then the files that DCMDICTPATH names.
-    // There is no built-in dictionary compiled into the stand-in.
+    // There is no built-in dictionary compiled into the stand-in: asking for it fails.
     internal static bool LoadDictionary(DcmDataDictionary* dict, bool loadBuiltin, bool loadExternal)
     {
         ResetDictionary(dict);
-        AddFileEntry(dict, 0xFFFE, 0xE000, 0xFFFE, 0xE000, DcmEVR.EVR_na, "Item", null, null);
-        AddFileEntry(dict, 0xFFFE, 0xE00D, 0xFFFE, 0xE00D, DcmEVR.EVR_na, "ItemDelimitationItem", null, null);
-        AddFileEntry(dict, 0xFFFE, 0xE0DD, 0xFFFE, 0xE0DD, DcmEVR.EVR_na, "SequenceDelimitationItem", null, null);
-        AddFileEntry(dict, 0x0000, 0x0000, 0xFFFF, 0x0000, DcmEVR.EVR_UL, "GenericGroupLength", null, null);
+        foreach (var line in Skeleton)
+            AddDictionaryLine(dict, line, false);
         ((int*)dict)[8] = ((int*)dict)[4] + ((int*)dict)[7];
-        bool result = true;
+        bool result = !loadBuiltin;
         if (loadExternal)
             foreach (var file in (Environment.GetEnvironmentVariable("DCMDICTPATH") ?? "").Split(new[] { Path.PathSeparator }, StringSplitOptions.RemoveEmptyEntries))
             {
@@ -176,7 +202,7 @@ internal static unsafe partial class Module1
     {
         var state = DataDictOf(dict);
         ResetHashDict((DcmHashDict*)dict);
-        state.Repeating.ForEach(e => ReleaseEntry(dict, e));
+        state.Repeating.ForEach(e => ReleaseEntry(dict, e.Entry));
         state.Repeating.Clear();
         ((int*)dict)[7] = 0;
         ((int*)dict)[8] = 0;
@@ -198,55 +224,85 @@ internal static unsafe partial class Module1
         AddHashDictEntry((DcmHashDict*)dict, entry);
     }
 
-    // An entry made here from its ranges: a range of groups or elements makes it a repeating entry
-    private static void AddFileEntry(DcmDataDictionary* dict, ushort group, ushort element, ushort upperGroup, ushort upperElement, DcmEVR evr, string name, string version, string creator)
+    // An entry made here from its tag: a range of groups or elements makes it a repeating entry. One
+    // with the same tag or range and creator takes the place of the one before.
+    private static void AddFileEntry(DcmDataDictionary* dict, TagRange tag, DcmEVR evr, string name, string version)
     {
         var state = DataDictOf(dict);
         var entry = (DcmDictEntry*)@new(56u);
         Own(dict, (IntPtr)entry);
         var vr = (int)evr;
-        var texts = new[] { Marshal.StringToHGlobalAnsi(name), Marshal.StringToHGlobalAnsi(version), Marshal.StringToHGlobalAnsi(creator) };
-        SetDictEntryValue(entry, group, element, (DcmVR*)&vr, (sbyte*)texts[0], (sbyte*)texts[1], (sbyte*)texts[2]);
+        var texts = new[] { Marshal.StringToHGlobalAnsi(name), Marshal.StringToHGlobalAnsi(version), Marshal.StringToHGlobalAnsi(tag.Creator) };
+        SetDictEntryValue(entry, tag.Group, tag.Element, (DcmVR*)&vr, (sbyte*)texts[0], (sbyte*)texts[1], (sbyte*)texts[2]);
         Array.ForEach(texts, Marshal.FreeHGlobal);
-        if (group == upperGroup && element == upperElement)
+        if (!tag.IsRange)
+        {
             AddHashDictEntry((DcmHashDict*)dict, entry);
+            return;
+        }
+        tag.Entry = (IntPtr)entry;
+        int index = state.Repeating.FindIndex(tag.SameAs);
+        if (index < 0)
+            state.Repeating.Add(tag);
         else
         {
-            state.Repeating.Add((IntPtr)entry);
-            ((int*)dict)[7] = state.Repeating.Count;
+            ReleaseEntry(dict, state.Repeating[index].Entry);
+            state.Repeating[index] = tag;
         }
+        ((int*)dict)[7] = state.Repeating.Count;
     }
 
-    private static readonly Regex DictionaryTag = new Regex("^\\(([0-9A-Fa-fx]{4}),(?:\"([^\"]*)\",)?([0-9A-Fa-fx]{2}|[0-9A-Fa-fx]{4})\\)$");
+    // The VR that the dictionary holds for a public tag: a normal entry first, then a repeating one
+    private static DcmEVR? FindVR(DcmDataDictionary* dict, ushort group, ushort element)
+    {
+        uint key = (uint)group << 16 | element;
+        var normal = HashDictOf((DcmHashDict*)dict).Entries.Find(e => e.Key == key && e.Creator == null);
+        var entry = normal?.Entry ?? DataDictOf(dict).Repeating.Find(r => r.Creator == null && r.Holds(group, element))?.Entry;
+        return entry == null ? (DcmEVR?)null : (DcmEVR)(*(int*)((byte*)entry.Value + 16));
+    }
 
-    // DcmDataDictionary::loadDictionary: lines "(gggg,eeee)<TAB>VR<TAB>Name<TAB>VM<TAB>Version",
-    // '#' comments; x digits make a repeating entry, "(gggg,\"creator\",ee)" a private one. A bad line
-    // makes the result false; the good lines stay loaded.
+    // A group or element part: "gggg", or a range "gggg-gggg" (even members), "gggg-o-gggg" (odd)
+    // or "gggg-u-gggg" (all)
+    private const string TagPart = "([0-9A-Fa-f]{1,4})(?:-(?:([ou])-)?([0-9A-Fa-f]{1,4}))?";
+    private static readonly Regex DictionaryTag = new Regex("^\\(" + TagPart + ",(?:\"([^\"]*)\",)?" + TagPart + "\\)$");
+
+    // DcmDataDictionary::loadDictionary: lines in the toolkit's notation, "Tag<TAB>VR<TAB>Name<TAB>VM<TAB>Version",
+    // '#' comments; the tag "(gggg,eeee)", a private one "(gggg,\"CREATOR\",ee)", and either part may be a
+    // range. A bad line makes the result false; the good lines stay loaded.
     internal static bool ReadDictionaryFile(DcmDataDictionary* dict, sbyte* fileName, bool errorIfAbsent)
     {
         var path = Bytestring(fileName);
         if (!File.Exists(path))
             return !errorIfAbsent;
         bool good = true;
-        foreach (var raw in File.ReadAllLines(path))
-        {
-            var line = raw.Trim();
-            if (line.Length == 0 || line[0] == '#')
-                continue;
-            var fields = line.Split(new[] { '\t' }, StringSplitOptions.RemoveEmptyEntries);
-            var tag = fields.Length >= 3 ? DictionaryTag.Match(fields[0].Trim()) : Match.Empty;
-            if (!tag.Success || !Enum.TryParse("EVR_" + fields[1].Trim(), out DcmEVR evr) || !Enum.IsDefined(typeof(DcmEVR), evr))
-            {
-                good = false;
-                continue;
-            }
-            string g = tag.Groups[1].Value, e = tag.Groups[3].Value;
-            AddFileEntry(dict, Hex(g, '0'), Hex(e, '0'), Hex(g, 'f'), Hex(e, 'f'), evr, fields[2].Trim(),
-                fields.Length > 4 ? fields[4].Trim() : null, tag.Groups[2].Success ? tag.Groups[2].Value : null);
-            ((byte*)dict)[36] = 1;
-        }
+        foreach (var line in File.ReadAllLines(path))
+            good &= AddDictionaryLine(dict, line, true);
         return good;
     }
 
-    private static ushort Hex(string digits, char x) => Convert.ToUInt16(digits.Replace('x', x), 16);
+    private static bool AddDictionaryLine(DcmDataDictionary* dict, string raw, bool loaded)
+    {
+        var line = raw.Trim();
+        if (line.Length == 0 || line[0] == '#')
+            return true;
+        var fields = line.Split(new[] { '\t' }, StringSplitOptions.RemoveEmptyEntries);
+        var tag = fields.Length >= 3 ? DictionaryTag.Match(fields[0].Trim()) : Match.Empty;
+        if (!tag.Success || !Enum.TryParse("EVR_" + fields[1].Trim(), out DcmEVR evr) || !Enum.IsDefined(typeof(DcmEVR), evr))
+            return false;
+        var groups = tag.Groups;
+        var range = new TagRange { Creator = groups[4].Success ? groups[4].Value : null };
+        Part(groups[1], groups[2], groups[3], out range.Group, out range.UpperGroup, out range.GroupRestriction);
+        Part(groups[5], groups[6], groups[7], out range.Element, out range.UpperElement, out range.ElementRestriction);
+        AddFileEntry(dict, range, evr, fields[2].Trim(), fields.Length > 4 ? fields[4].Trim() : null);
+        if (loaded)
+            ((byte*)dict)[36] = 1;
+        return true;
+    }
+
+    private static void Part(Group lower, Group restriction, Group upper, out ushort low, out ushort high, out char restrict)
+    {
+        low = Convert.ToUInt16(lower.Value, 16);
+        high = upper.Success ? Convert.ToUInt16(upper.Value, 16) : low;
+        restrict = restriction.Success ? restriction.Value[0] : upper.Success ? 'e' : 'u';
+    }
 }

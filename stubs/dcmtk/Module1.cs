@@ -118,7 +118,8 @@ internal static unsafe partial class Module1
     // The virtual destructor of DcmTagKey and its subclasses
     internal static void DeleteTagKey(DcmTagKey* key) => Free((IntPtr)key);
 
-    internal static void SetVRType(DcmVR* vr, DcmEVR evr) => *(int*)vr = (int)evr;
+    // DcmVR::setVR: a number outside the toolkit's VR table (44 entries) gives EVR_UNKNOWN
+    internal static void SetVRType(DcmVR* vr, DcmEVR evr) => *(int*)vr = (int)evr >= 0 && (int)evr < 44 ? (int)evr : (int)DcmEVR.EVR_UNKNOWN;
 
     // DcmDictEntry: EVR at 16, tag name at 20, standard version at 32, private creator at 48
     internal static DcmDictEntry* SetDictEntryValue(DcmDictEntry* entry, ushort g, ushort e, DcmVR* vr, sbyte* name, sbyte* version, sbyte* creator)
@@ -161,9 +162,9 @@ internal static unsafe partial class Module1
     internal static bool SetDicomDirStrictFlag(DicomDirInterface* dir, bool newMode) => SwapMode(dir, 19, newMode);
     internal static bool SetDicomDirAppendFlag(DicomDirInterface* dir, bool newMode) => SwapMode(dir, 20, newMode);
     internal static bool SetDicomDirCompressFlag(DicomDirInterface* dir, bool newMode) => SwapMode(dir, 25, newMode);
-    // The disable setters turn their check off when newMode is set
-    internal static bool SetDicomDirNewFlag(DicomDirInterface* dir, bool newMode) => SwapMode(dir, 21, !newMode);
-    internal static bool SetDicomDirOverwriteFlag(DicomDirInterface* dir, bool newMode) => SwapMode(dir, 22, !newMode);
-    internal static bool SetDicomDirReadFlag(DicomDirInterface* dir, bool newMode) => SwapMode(dir, 23, !newMode);
-    internal static bool SetDicomDirWriteFlag(DicomDirInterface* dir, bool newMode) => SwapMode(dir, 24, !newMode);
+    // The disable setters store newMode as given: the check is off when it is false, on when it is true
+    internal static bool SetDicomDirNewFlag(DicomDirInterface* dir, bool newMode) => SwapMode(dir, 21, newMode);
+    internal static bool SetDicomDirOverwriteFlag(DicomDirInterface* dir, bool newMode) => SwapMode(dir, 22, newMode);
+    internal static bool SetDicomDirReadFlag(DicomDirInterface* dir, bool newMode) => SwapMode(dir, 23, newMode);
+    internal static bool SetDicomDirWriteFlag(DicomDirInterface* dir, bool newMode) => SwapMode(dir, 24, newMode);
 }

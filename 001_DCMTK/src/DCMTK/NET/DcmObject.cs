@@ -8,7 +8,7 @@ namespace DCMTK.NET
     /// <summary>Base of every element, item and sequence. Each class level holds its own handle to the one container.</summary>
     public abstract class DcmObject : IDisposable
     {
-        private protected readonly ObjectHandle _obj;
+        internal readonly ObjectHandle _obj;
         internal readonly DcmObjectHandle _dcmtk;
 
         private protected DcmObject()

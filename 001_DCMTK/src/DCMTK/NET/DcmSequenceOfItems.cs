@@ -55,6 +55,7 @@ namespace DCMTK.NET
         public virtual unsafe OFCondition insert(DcmItem item, uint where, bool before)
         {
             var ret = new OFCondition(Module1.InsertItem(this._dcmtk.NativePointer(), item._dcmtk.op_Implicit(), where, before));
+            item._obj.bFree = false;
             System.GC.KeepAlive(item);
             System.GC.KeepAlive(this);
             return ret;
