@@ -18,17 +18,15 @@ internal static unsafe partial class Module1
         public ushort[] Data;
         public string Explanation;
 
-        public double Map(double value)
-        {
-            int index = (int)Math.Max(0, Math.Min(Data.Length - 1, Math.Round(value) - First));
-            return Data[index] / (double)((1 << Bits) - 1);
-        }
+        public int Entry(double value) => Data[(int)Math.Max(0, Math.Min(Data.Length - 1, Math.Round(value) - First))];
+
+        public double Map(double value) => Entry(value) / (double)((1 << Bits) - 1);
     }
 
     private class Overlay
     {
-        public int Group, Rows, Columns, Left, Top;   // Left and Top: 0-based place in the image
-        public bool[] Bits;                           // rows x columns
+        public int Group, Rows, Columns, Left, Top;   // the plane's size; Left and Top: 0-based place of its corner in the image
+        public bool[] Bits;                           // rows x columns of the plane
         public bool Visible;
         public EM_Overlay Mode;
         public double Fore = 1.0;
@@ -49,7 +47,7 @@ internal static unsafe partial class Module1
         public List<Lut> DatasetVoiLuts = new List<Lut>();
         public string ModalityExplanation;
         public double[] Window;
-        public Lut VoiLut, PresentationLut, InversePresentationLut;
+        public Lut ModalityLut, VoiLut, PresentationLut, InversePresentationLut;
         public string VoiExplanation;
         public EF_VoiLutFunction VoiFunction;
         public ES_PresentationLut Shape;
@@ -141,13 +139,14 @@ internal static unsafe partial class Module1
             || interpretation == EP_Interpretation.EPI_Unknown || allocated != 8 && allocated != 16 || samples != (interpretation == EP_Interpretation.EPI_RGB ? 3 : 1))
             return null;
         var frames = Numbers(item, 0x0028, 0x0008);
+        var modalityLut = LutOf(FindItem(item, 0x0028, 0x3000, 0), null);
         var state = new ImageState
         {
             Rows = rows.Value, Columns = columns.Value, Samples = samples, Interpretation = interpretation,
             BitsAllocated = allocated.Value, BitsStored = UShort(item, 0x0028, 0x0101) ?? allocated.Value,
             PixelRepresentation = UShort(item, 0x0028, 0x0103) ?? 0, PlanarConfiguration = UShort(item, 0x0028, 0x0006) ?? 0,
             TotalFrames = frames.Length > 0 ? (int)frames[0] : 1, PixelData = pixels.Value,
-            ModalityExplanation = Text(FindItem(item, 0x0028, 0x3000, 0) ?? new ItemState(), 0x0028, 0x3003)
+            ModalityLut = modalityLut, ModalityExplanation = modalityLut?.Explanation
         };
         var slope = Numbers(item, 0x0028, 0x1053);
         var intercept = Numbers(item, 0x0028, 0x1052);
@@ -171,31 +170,27 @@ internal static unsafe partial class Module1
             state.Ratio = aspect[1] / aspect[0];
         double range = Math.Pow(2, state.BitsStored);
         double low = state.PixelRepresentation == 1 ? -range / 2 : 0, high = low + range - 1;
-        state.MinValue = Math.Min(low * state.Slope, high * state.Slope) + state.Intercept;
-        state.MaxValue = Math.Max(low * state.Slope, high * state.Slope) + state.Intercept;
+        // A modality LUT takes the place of the rescale: its entries are the values
+        state.MinValue = modalityLut != null ? 0 : Math.Min(low * state.Slope, high * state.Slope) + state.Intercept;
+        state.MaxValue = modalityLut != null ? (1 << modalityLut.Bits) - 1 : Math.Max(low * state.Slope, high * state.Slope) + state.Intercept;
         for (int group = 0x6000; group <= 0x601E; group += 2)
         {
             int? overlayRows = UShort(item, group, 0x0010), overlayColumns = UShort(item, group, 0x0011);
             var data = Find(item, group, 0x3000);
             if (overlayRows == null || overlayColumns == null || data == null)
                 continue;
-            var origin = Numbers(item, group, 0x0050);
-            state.Overlays.Add(new Overlay
+            // Overlay Origin (SS): row and column of the plane's first pixel, counted from 1
+            var origin = Find(item, group, 0x0050)?.Value;
+            bool placed = origin != null && origin.Length >= 4;
+            var overlay = new Overlay
             {
-                Group = group, Rows = state.Rows, Columns = state.Columns, Mode = EM_Overlay.EMO_Replace,
-                Bits = new bool[state.Rows * state.Columns], Label = Text(item, group, 0x1500), Description = Text(item, group, 0x0022)
-            });
-            var overlay = state.Overlays.Last();
-            int top = origin.Length == 2 ? (int)origin[0] - 1 : 0, left = origin.Length == 2 ? (int)origin[1] - 1 : 0;
-            for (int r = 0; r < overlayRows; r++)
-                for (int c = 0; c < overlayColumns; c++)
-                {
-                    int bit = r * overlayColumns.Value + c;
-                    if (bit / 8 < data.Value.Length && (data.Value[bit / 8] >> (bit % 8) & 1) != 0 && r + top >= 0 && r + top < state.Rows && c + left >= 0 && c + left < state.Columns)
-                        overlay.Bits[(r + top) * state.Columns + c + left] = true;
-                }
-            overlay.Top = top;
-            overlay.Left = left;
+                Group = group, Rows = overlayRows.Value, Columns = overlayColumns.Value, Mode = EM_Overlay.EMO_Replace,
+                Top = placed ? BitConverter.ToInt16(origin, 0) - 1 : 0, Left = placed ? BitConverter.ToInt16(origin, 2) - 1 : 0,
+                Bits = new bool[overlayRows.Value * overlayColumns.Value], Label = Text(item, group, 0x1500), Description = Text(item, group, 0x0022)
+            };
+            for (int bit = 0; bit < overlay.Bits.Length && bit / 8 < data.Value.Length; bit++)
+                overlay.Bits[bit] = (data.Value[bit / 8] >> (bit % 8) & 1) != 0;
+            state.Overlays.Add(overlay);
         }
         return LoadFrames(state, fstart, fcount) ? state : null;
     }
@@ -222,7 +217,7 @@ internal static unsafe partial class Module1
                 int raw = (bytes == 1 ? state.PixelData[offset] : BitConverter.ToUInt16(state.PixelData, offset)) & mask;
                 if (state.PixelRepresentation == 1 && (raw & (1 << (state.BitsStored - 1))) != 0)
                     raw -= 1 << state.BitsStored;
-                values[i] = raw * state.Slope + state.Intercept;
+                values[i] = state.ModalityLut != null ? state.ModalityLut.Entry(raw) : raw * state.Slope + state.Intercept;
             }
             state.Frames.Add(values);
         }
@@ -242,7 +237,19 @@ internal static unsafe partial class Module1
         return state != null && LoadFrames(state, state.FirstFrame + state.FrameCount, fcount == 0 ? state.FrameCount : (int)fcount) ? 1 : 0;
     }
 
-    internal static int GetDepth(DicomImage* image) => ImageOf(image)?.BitsStored ?? 0;
+    // The bits of the values after the modality transform
+    private static int Depth(ImageState state)
+    {
+        int depth = 1;
+        while ((1 << depth) < state.MaxValue - state.MinValue + 1)
+            depth++;
+        return depth;
+    }
+
+    // bits 0 means the full depth of the image
+    private static int OutputBits(ImageState state, int bits) => bits == 0 ? Depth(state) : bits;
+
+    internal static int GetDepth(DicomImage* image) => ImageOf(image) is ImageState state ? Depth(state) : 0;
 
     internal static double GetWidthHeightRatio(DicomImage* image) => ImageOf(image)?.Ratio ?? 0;
 
@@ -323,7 +330,7 @@ internal static unsafe partial class Module1
         var state = ImageOf(image);
         if (!Monochrome(state))
             return 0;
-        var values = state.Frames[0].AsEnumerable();
+        var values = state.Frames.SelectMany(f => f);
         if (idx == 1)
         {
             double min = values.Min(), max = values.Max();
@@ -442,6 +449,7 @@ internal static unsafe partial class Module1
         if (!Monochrome(state) || lut == null)
             return 0;
         state.PresentationLut = lut;
+        state.Shape = ES_PresentationLut.ESP_Default;
         return 1;
     }
 
@@ -457,24 +465,21 @@ internal static unsafe partial class Module1
         return 1;
     }
 
-    // Overlays: the planes of the dataset (idx 0); there are no additional ones (idx 1)
+    // Overlays: the planes of the dataset (idx 0), each by its index or its group number (0x6000 to
+    // 0x601E); there are no additional ones (idx 1), since the wrapper has no addOverlay
     private static Overlay OverlayOf(DicomImage* image, uint plane, uint idx)
     {
         var state = ImageOf(image);
-        return state != null && idx == 0 && plane < state.Overlays.Count ? state.Overlays[(int)plane] : null;
+        if (state == null || idx != 0)
+            return null;
+        return plane >= 0x6000 ? state.Overlays.Find(o => o.Group == plane) : plane < state.Overlays.Count ? state.Overlays[(int)plane] : null;
     }
 
-    internal static int RemoveOverlay(DicomImage* image, uint group) => ImageOf(image)?.Overlays.RemoveAll(o => o.Group == group) > 0 ? 1 : 0;
+    // Only additional planes are removed, and there are none: the dataset's planes stay
+    internal static int RemoveOverlay(DicomImage* image, uint group) => 0;
 
-    internal static int RemoveAllOverlays(DicomImage* image)
-    {
-        var state = ImageOf(image);
-        if (state == null)
-            return 0;
-        int result = state.Overlays.Count > 0 ? 1 : 2;
-        state.Overlays.Clear();
-        return result;
-    }
+    // 2: no additional planes to remove
+    internal static int RemoveAllOverlays(DicomImage* image) => ImageOf(image) != null ? 2 : 0;
 
     internal static int IsOverlayVisible(DicomImage* image, uint plane, uint idx) => OverlayOf(image, plane, idx)?.Visible == true ? 1 : 0;
 
@@ -516,21 +521,12 @@ internal static unsafe partial class Module1
         return state.Overlays.Count > 0 ? 1 : 2;
     }
 
-    // Moves the plane so that its top left corner lies at (left, top)
+    // Moves the plane so that its top left corner lies at (left, top), counted from 0
     internal static int PlaceOverlay(DicomImage* image, uint plane, int left, int top, uint idx)
     {
         var overlay = OverlayOf(image, plane, idx);
         if (overlay == null)
             return 0;
-        var moved = new bool[overlay.Bits.Length];
-        for (int r = 0; r < overlay.Rows; r++)
-            for (int c = 0; c < overlay.Columns; c++)
-            {
-                int r2 = r + top - overlay.Top, c2 = c + left - overlay.Left;
-                if (overlay.Bits[r * overlay.Columns + c] && r2 >= 0 && r2 < overlay.Rows && c2 >= 0 && c2 < overlay.Columns)
-                    moved[r2 * overlay.Columns + c2] = true;
-            }
-        overlay.Bits = moved;
         overlay.Left = left;
         overlay.Top = top;
         return 1;
@@ -546,28 +542,44 @@ internal static unsafe partial class Module1
 
     internal static EM_Overlay GetOverlayMode(DicomImage* image, uint plane, uint idx) => OverlayOf(image, plane, idx)?.Mode ?? EM_Overlay.EMO_Default;
 
-    // The planes' data go; the planes stay, empty
-    internal static void DeleteOverlayData(DicomImage* image) => ImageOf(image)?.Overlays.ForEach(o => o.Bits = new bool[o.Bits.Length]);
+    // The toolkit frees here the buffer that getOverlayData handed out; the wrapper has no
+    // getOverlayData, so there is none, and the planes stay as they are
+    internal static void DeleteOverlayData(DicomImage* image)
+    {
+    }
 
-    // Flip and rotate move the pixels of every frame and every overlay plane
-    private static void Move(ImageState state, int newRows, int newColumns, Func<int, int, int> source)
+    // Flip and rotate move the pixels of every frame and every overlay plane; to(r, c) is the new
+    // place of the pixel at row r, column c
+    private static void Move(ImageState state, int newRows, int newColumns, Func<int, int, (int Row, int Column)> to)
     {
         for (int f = 0; f < state.Frames.Count; f++)
         {
             var moved = new double[state.Frames[f].Length];
-            for (int i = 0; i < newRows * newColumns; i++)
+            for (int i = 0; i < state.Rows * state.Columns; i++)
+            {
+                var place = to(i / state.Columns, i % state.Columns);
                 for (int s = 0; s < state.Samples; s++)
-                    moved[i * state.Samples + s] = state.Frames[f][source(i / newColumns, i % newColumns) * state.Samples + s];
+                    moved[(place.Row * newColumns + place.Column) * state.Samples + s] = state.Frames[f][i * state.Samples + s];
+            }
             state.Frames[f] = moved;
         }
+        // A plane turns with the image, wherever it lies; its corner is the new top left of its two far corners
         foreach (var overlay in state.Overlays)
         {
+            var first = to(overlay.Top, overlay.Left);
+            var last = to(overlay.Top + overlay.Rows - 1, overlay.Left + overlay.Columns - 1);
+            int top = Math.Min(first.Row, last.Row), left = Math.Min(first.Column, last.Column), columns = Math.Abs(last.Column - first.Column) + 1;
             var moved = new bool[overlay.Bits.Length];
-            for (int i = 0; i < newRows * newColumns; i++)
-                moved[i] = overlay.Bits[source(i / newColumns, i % newColumns)];
+            for (int i = 0; i < overlay.Bits.Length; i++)
+            {
+                var place = to(overlay.Top + i / overlay.Columns, overlay.Left + i % overlay.Columns);
+                moved[(place.Row - top) * columns + place.Column - left] = overlay.Bits[i];
+            }
             overlay.Bits = moved;
-            overlay.Rows = newRows;
-            overlay.Columns = newColumns;
+            overlay.Rows = moved.Length / columns;
+            overlay.Columns = columns;
+            overlay.Top = top;
+            overlay.Left = left;
         }
         state.Rows = newRows;
         state.Columns = newColumns;
@@ -579,7 +591,7 @@ internal static unsafe partial class Module1
         if (state == null)
             return 0;
         int rows = state.Rows, columns = state.Columns;
-        Move(state, rows, columns, (r, c) => (vert != 0 ? rows - 1 - r : r) * columns + (horz != 0 ? columns - 1 - c : c));
+        Move(state, rows, columns, (r, c) => (vert != 0 ? rows - 1 - r : r, horz != 0 ? columns - 1 - c : c));
         return 1;
     }
 
@@ -592,8 +604,8 @@ internal static unsafe partial class Module1
         for (int t = 0; t < turns; t++)
         {
             int rows = state.Rows, columns = state.Columns;
-            // Clockwise: the new row r, column c shows the old row (rows - 1 - c), column r
-            Move(state, columns, rows, (r, c) => (rows - 1 - c) * columns + r);
+            // Clockwise: the old row r, column c becomes the new row c, column (rows - 1 - r)
+            Move(state, columns, rows, (r, c) => (c, rows - 1 - r));
             state.Ratio = 1 / state.Ratio;
         }
         return 1;
@@ -602,8 +614,10 @@ internal static unsafe partial class Module1
     // One frame's output values, 0 to 2^bits - 1, pixel by pixel (color: samples interleaved)
     private static int[] Render(ImageState state, int bits, uint frame)
     {
-        bits = bits == 0 ? 8 : bits;
-        if (state == null || frame >= state.FrameCount || bits < 1 || bits > 16)
+        if (state == null || frame >= state.FrameCount)
+            return null;
+        bits = OutputBits(state, bits);
+        if (bits < 1 || bits > 16)
             return null;
         int maxOut = (1 << bits) - 1;
         var values = state.Frames[(int)frame];
@@ -616,11 +630,11 @@ internal static unsafe partial class Module1
             else
             {
                 x = state.VoiLut != null ? state.VoiLut.Map(values[i]) : Voi(state, values[i]);
-                if (state.Interpretation == EP_Interpretation.EPI_Monochrome1)
-                    x = 1 - x;
+                // MONOCHROME1 implies the shape INVERSE: either inverts once
+                bool inverse = state.Interpretation == EP_Interpretation.EPI_Monochrome1;
                 if (state.PresentationLut != null)
-                    x = state.PresentationLut.Map(x * (state.PresentationLut.Data.Length - 1) + state.PresentationLut.First);
-                else if (state.Shape == ES_PresentationLut.ESP_Inverse)
+                    x = state.PresentationLut.Map((inverse ? 1 - x : x) * (state.PresentationLut.Data.Length - 1) + state.PresentationLut.First);
+                else if (inverse || state.Shape == ES_PresentationLut.ESP_Inverse)
                     x = 1 - x;
                 if (state.Polarity == EP_Polarity.EPP_Reverse)
                     x = 1 - x;
@@ -628,9 +642,10 @@ internal static unsafe partial class Module1
             output[i] = (int)Math.Floor(Math.Max(0, Math.Min(1, x)) * maxOut + 0.5);
         }
         foreach (var overlay in state.Overlays.Where(o => o.Visible))
-            for (int p = 0; p < overlay.Bits.Length; p++)
+            for (int i = 0; i < overlay.Bits.Length; i++)
             {
-                bool set = overlay.Mode == EM_Overlay.EMO_InvertBitmap ? !overlay.Bits[p] : overlay.Bits[p];
+                int r = overlay.Top + i / overlay.Columns, c = overlay.Left + i % overlay.Columns, p = r * state.Columns + c;
+                bool set = (overlay.Mode == EM_Overlay.EMO_InvertBitmap ? !overlay.Bits[i] : overlay.Bits[i]) && r >= 0 && r < state.Rows && c >= 0 && c < state.Columns;
                 for (int s = 0; set && s < state.Samples; s++)
                     output[p * state.Samples + s] = overlay.Mode == EM_Overlay.EMO_Complement ? maxOut - output[p * state.Samples + s] : (int)(overlay.Fore * maxOut + 0.5);
             }
@@ -652,12 +667,12 @@ internal static unsafe partial class Module1
         return width <= 1 ? 1 : (value - (center - 0.5)) / (width - 1) + 0.5;
     }
 
-    private static int BytesPerSample(int bits) => bits == 0 || bits <= 8 ? 1 : bits <= 16 ? 2 : 4;
+    private static int BytesPerSample(int bits) => bits <= 8 ? 1 : bits <= 16 ? 2 : 4;
 
     internal static uint GetOutputDataSize(DicomImage* image, int bits)
     {
         var state = ImageOf(image);
-        return state == null ? 0u : (uint)(state.Rows * state.Columns * state.Samples * BytesPerSample(bits));
+        return state == null ? 0u : (uint)(state.Rows * state.Columns * state.Samples * BytesPerSample(OutputBits(state, bits)));
     }
 
     // The output of one frame as the wrapper gets it: color planar (planar 1) or interleaved
@@ -666,6 +681,7 @@ internal static unsafe partial class Module1
         var values = Render(state, bits, frame);
         if (values == null)
             return null;
+        bits = OutputBits(state, bits);
         int bytes = BytesPerSample(bits), pixels = state.Rows * state.Columns;
         var output = new byte[values.Length * bytes];
         for (int i = 0; i < values.Length; i++)
@@ -675,7 +691,7 @@ internal static unsafe partial class Module1
                 output[target * bytes + b] = (byte)(values[i] >> (8 * b));
         }
         state.LastOutput = output;
-        state.LastBits = bits == 0 ? 8 : bits;
+        state.LastBits = bits;
         return output;
     }
 
@@ -718,11 +734,11 @@ internal static unsafe partial class Module1
         return 1;
     }
 
-    // The rows of a Windows DIB: 8-bit gray or 24-bit BGR, each padded to 4 bytes where asked,
-    // the top row first when upsideDown is set
+    // The rows of a Windows DIB: 8-bit gray, 24-bit BGR or 32-bit BGR and an unused byte, each
+    // padded to 4 bytes where asked; the top row first, the bottom row first when upsideDown is set
     private static byte[] Dib(ImageState state, uint frame, int bits, int upsideDown, int padding)
     {
-        if (state == null || bits != 8 && bits != 24)
+        if (state == null || bits != 8 && bits != 24 && bits != 32)
             return null;
         var values = Render(state, 8, frame);
         if (values == null)
@@ -734,9 +750,9 @@ internal static unsafe partial class Module1
         for (int r = 0; r < state.Rows; r++)
             for (int c = 0; c < state.Columns; c++)
             {
-                int target = (upsideDown != 0 ? r : state.Rows - 1 - r) * stride + c * bytes, source = (r * state.Columns + c) * state.Samples;
-                for (int b = 0; b < bytes; b++)
-                    dib[target + b] = (byte)(state.Samples == 3 ? values[source + (bytes == 3 ? 2 - b : 0)] : values[source]);
+                int target = (upsideDown != 0 ? state.Rows - 1 - r : r) * stride + c * bytes, source = (r * state.Columns + c) * state.Samples;
+                for (int b = 0; b < Math.Min(bytes, 3); b++)
+                    dib[target + b] = (byte)(state.Samples == 3 ? values[source + (bytes > 1 ? 2 - b : 0)] : values[source]);
             }
         return dib;
     }
@@ -750,21 +766,25 @@ internal static unsafe partial class Module1
         return (uint)dib.Length;
     }
 
-    // format 0: plain PGM/PPM, 1: binary PGM/PPM, 2: BMP
+    // format 0: plain PGM/PPM, 1: binary PGM/PPM (8 bits at most), 2: BMP; %d in the name is the frame
     internal static int WriteImageFile(DicomImage* image, sbyte* fileName, int bits, uint frame, int format)
     {
         var state = ImageOf(image);
-        bool color = state?.Samples == 3;
+        if (state == null || format == 1 && OutputBits(state, bits) > 8)
+            return 0;
+        bool color = state.Samples == 3;
+        var name = Bytestring(fileName).Replace("%d", frame.ToString());
         try
         {
             if (format == 2)
             {
                 int dibBits = bits == 0 ? (color ? 24 : 8) : bits;
-                var dib = Dib(state, frame, dibBits, 0, 1);
+                // A BMP file holds its bottom row first
+                var dib = Dib(state, frame, dibBits, 1, 1);
                 if (dib == null)
                     return 0;
                 int palette = dibBits == 8 ? 1024 : 0, offset = 54 + palette;
-                using (var writer = new BinaryWriter(File.Create(Bytestring(fileName))))
+                using (var writer = new BinaryWriter(File.Create(name)))
                 {
                     writer.Write((byte)'B'); writer.Write((byte)'M'); writer.Write(offset + dib.Length); writer.Write(0); writer.Write(offset);
                     writer.Write(40); writer.Write(state.Columns); writer.Write(state.Rows); writer.Write((short)1); writer.Write((short)dibBits);
@@ -778,9 +798,9 @@ internal static unsafe partial class Module1
             var values = Render(state, bits, frame);
             if (values == null)
                 return 0;
-            int maxOut = (1 << (bits == 0 ? 8 : bits)) - 1;
+            int maxOut = (1 << OutputBits(state, bits)) - 1;
             var header = $"{(color ? (format == 0 ? "P3" : "P6") : (format == 0 ? "P2" : "P5"))}\n{state.Columns} {state.Rows}\n{maxOut}\n";
-            using (var stream = File.Create(Bytestring(fileName)))
+            using (var stream = File.Create(name))
             {
                 var text = Encoding.ASCII.GetBytes(header);
                 stream.Write(text, 0, text.Length);
@@ -823,21 +843,13 @@ internal static unsafe partial class Module1
 
     private static byte[] Padded(string text) => Encoding.ASCII.GetBytes(text.Length % 2 == 0 ? text : text + " ");
 
-    // The rendered frames' pixel module: monochrome output as MONOCHROME2 (mapped back through the
-    // inverse presentation LUT where one is set), color as RGB
-    private static int PutPixelModule(ImageState state, void* item, int bits, int planar, uint first, uint count)
+    // The pixel module of the frames' values (color interleaved), bits of each stored
+    private static int PutPixelModule(ImageState state, void* item, IList<int[]> frames, int bits, bool signed, string photometric, int planar)
     {
-        bits = bits == 0 ? 8 : bits;
-        if (state == null || Get<ItemState>(item) == null || bits > 16 || first + count > state.FrameCount)
-            return 0;
         planar = planar == 2 ? state.PlanarConfiguration : planar;   // 2: as the dataset had it
         var data = new List<byte>();
-        for (uint f = first; f < first + count; f++)
-        {
-            var output = Render(state, bits, f);
-            if (state.InversePresentationLut != null && state.Samples == 1)
-                output = output.Select(v => (int)Math.Round(state.InversePresentationLut.Map(v / (double)((1 << bits) - 1) * (state.InversePresentationLut.Data.Length - 1) + state.InversePresentationLut.First) * ((1 << bits) - 1))).ToArray();
-            int pixels = state.Rows * state.Columns;
+        int pixels = state.Rows * state.Columns;
+        foreach (var output in frames)
             for (int i = 0; i < output.Length; i++)
             {
                 int source = planar == 1 && state.Samples == 3 ? (i % pixels) * 3 + i / pixels : i;
@@ -845,32 +857,54 @@ internal static unsafe partial class Module1
                 if (bits > 8)
                     data.Add((byte)(output[source] >> 8));
             }
-        }
         if (data.Count % 2 == 1)
             data.Add(0);
         int allocated = bits > 8 ? 16 : 8;
         PutElement(item, 0x0028, 0x0002, "US", BitConverter.GetBytes((ushort)state.Samples));
-        PutElement(item, 0x0028, 0x0004, "CS", Padded(state.Samples == 3 ? "RGB" : "MONOCHROME2"));
+        PutElement(item, 0x0028, 0x0004, "CS", Padded(photometric));
         if (state.Samples == 3)
             PutElement(item, 0x0028, 0x0006, "US", BitConverter.GetBytes((ushort)(planar == 1 ? 1 : 0)));
-        PutElement(item, 0x0028, 0x0008, "IS", Padded(count.ToString()));
+        PutElement(item, 0x0028, 0x0008, "IS", Padded(frames.Count.ToString()));
         PutElement(item, 0x0028, 0x0010, "US", BitConverter.GetBytes((ushort)state.Rows));
         PutElement(item, 0x0028, 0x0011, "US", BitConverter.GetBytes((ushort)state.Columns));
         PutElement(item, 0x0028, 0x0100, "US", BitConverter.GetBytes((ushort)allocated));
         PutElement(item, 0x0028, 0x0101, "US", BitConverter.GetBytes((ushort)bits));
         PutElement(item, 0x0028, 0x0102, "US", BitConverter.GetBytes((ushort)(bits - 1)));
-        PutElement(item, 0x0028, 0x0103, "US", BitConverter.GetBytes((ushort)0));
+        PutElement(item, 0x0028, 0x0103, "US", BitConverter.GetBytes((ushort)(signed ? 1 : 0)));
         PutElement(item, 0x7FE0, 0x0010, allocated == 8 ? "OB" : "OW", data.ToArray());
         return 1;
     }
 
-    // writeFrameToDataset(item, bits, frame, planar)
-    internal static int SetImageFromItem(DiImage* handle, DcmItem* item, uint frame, int bits, int planar) =>
-        PutPixelModule(ImageOf(handle), item, bits, planar, frame, 1);
+    // writeFrameToDataset(item, bits, frame, planar): the rendered frame, monochrome as MONOCHROME2
+    // (mapped back through the inverse presentation LUT where one is set), color as RGB
+    internal static int SetImageFromItem(DiImage* handle, DcmItem* item, uint frame, int bits, int planar)
+    {
+        var state = ImageOf(handle);
+        var output = Get<ItemState>(item) == null ? null : Render(state, bits, frame);
+        if (output == null)
+            return 0;
+        bits = OutputBits(state, bits);
+        if (state.InversePresentationLut != null && state.Samples == 1)
+            output = output.Select(v => (int)Math.Round(state.InversePresentationLut.Map(v / (double)((1 << bits) - 1) * (state.InversePresentationLut.Data.Length - 1) + state.InversePresentationLut.First) * ((1 << bits) - 1))).ToArray();
+        return PutPixelModule(state, item, new[] { output }, bits, false, state.Samples == 3 ? "RGB" : "MONOCHROME2", planar);
+    }
 
-    internal static int WriteImageToDataset(DicomImage* image, DcmItem* item, int bits, int planar)
+    // writeImageToDataset(item, mode, planar): the pixel values after the modality transform, flipped
+    // and rotated as the image is; bits stored fit the values used (mode 0) or possible (mode 1)
+    internal static int WriteImageToDataset(DicomImage* image, DcmItem* item, int mode, int planar)
     {
         var state = ImageOf(image);
-        return state == null ? 0 : PutPixelModule(state, item, bits, planar, 0, (uint)state.FrameCount);
+        if (state == null || Get<ItemState>(item) == null)
+            return 0;
+        var frames = state.Frames.Select(f => f.Select(v => (int)Math.Round(v)).ToArray()).ToList();
+        double min = mode == 0 ? frames.Min(f => f.Min()) : state.MinValue, max = mode == 0 ? frames.Max(f => f.Max()) : state.MaxValue;
+        bool signed = min < 0;
+        int bits = 1;
+        while (signed ? min < -(1 << (bits - 1)) || max >= 1 << (bits - 1) : max >= 1 << bits)
+            bits++;
+        if (bits > 16)
+            return 0;
+        var photometric = state.Samples == 3 ? "RGB" : state.Interpretation == EP_Interpretation.EPI_Monochrome1 ? "MONOCHROME1" : "MONOCHROME2";
+        return PutPixelModule(state, item, frames, bits, signed, photometric, planar);
     }
 }

@@ -55,12 +55,12 @@ namespace DCMTK.NET
 			return result;
 		}
 
-		public int writeImageToDataset(DcmItem dataset, int bits, int planar)
+		public int writeImageToDataset(DcmItem dataset, int mode, int planar)
 		{
 			int result;
 			unsafe
 			{
-				int num = Module1.WriteImageToDataset(this._dcmtk.obj(), dataset._dcmtk.op_Implicit(), bits, planar);
+				int num = Module1.WriteImageToDataset(this._dcmtk.obj(), dataset._dcmtk.op_Implicit(), mode, planar);
 				result = num;
 			}
 			GC.KeepAlive(dataset);
