@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -150,6 +151,16 @@ namespace Tests
             _access.DownloadFileAsync(access, 2, true, CancellationToken.None, copy, (k, v) => { }).Wait();
             Assert.Equal(_url, access.ServerUrl);
             Assert.Equal("report", System.Text.Encoding.UTF8.GetString(copy.ToArray()));
+            // An upload from a stream that reads only once goes through the redirect too
+            var moved = Access(StartServer(_dataDir, _url));
+            var packed = new MemoryStream();
+            using (var zip = new GZipStream(packed, CompressionMode.Compress, true))
+                zip.Write(new byte[] { 7, 8 }, 0, 2);
+            packed.Position = 0;
+            var uploaded = _access.UploadFile(moved, new GZipStream(packed, CompressionMode.Decompress), new UploadFileData { LinkId = 10, FileType = FileType.Study }, "moved.dcm");
+            copy = new MemoryStream();
+            _access.DownloadFileAsync(moved, uploaded.FileId, false, CancellationToken.None, copy, (k, v) => { }).Wait();
+            Assert.Equal(new byte[] { 7, 8 }, copy.ToArray());
 
             var self = FreeUrl();
             StartServer(_dataDir, self, self);

@@ -173,7 +173,7 @@ namespace MelnoRix
         private async Task<T> CallGetRequest<T>(string action, AccessParam accessParam)
         {
             int redirect = 0;
-            var tokenSource = new CancellationTokenSource(HttpTimeout);
+            using var tokenSource = new CancellationTokenSource(HttpTimeout);
             while (redirect < MaxRedirectCount)
             {
                 redirect++;
@@ -198,11 +198,13 @@ namespace MelnoRix
         {
             int redirect = 0;
             var tokenSource = new CancellationTokenSource();
+            // Posted content is consumed by the post, so every try posts a copy of its bytes
+            var body = data is HttpContent ? await (data as HttpContent).ReadAsByteArrayAsync() : null;
             while (redirect < MaxRedirectCount)
             {
                 redirect++;
                 using (var client = CreateClient(accessParam))
-                    using (var response = data is HttpContent ? await client.PostAsync(BaseUrl + action, data as HttpContent, tokenSource.Token) :
+                    using (var response = data is HttpContent ? await client.PostAsync(BaseUrl + action, CopyContent(data as HttpContent, body), tokenSource.Token) :
                         await client.PostAsJsonAsync(BaseUrl + action, data, tokenSource.Token))
                     {
                         if (ProcessResponseRedirect(response, accessParam) == false)
@@ -219,6 +221,13 @@ namespace MelnoRix
             throw new WebException("To many redirects");
         }
 
+        private static HttpContent CopyContent(HttpContent content, byte[] body)
+        {
+            var result = new ByteArrayContent(body);
+            foreach (var header in content.Headers)
+                result.Headers.TryAddWithoutValidation(header.Key, header.Value);
+            return result;
+        }
 
         public Dictionary<int, Dictionary<int, List<Entities.FileData>>> GetBackupFiles(AccessParam accessParam, BackupParam param)
         {

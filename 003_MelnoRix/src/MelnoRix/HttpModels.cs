@@ -124,7 +124,7 @@ namespace MelnoRix
             if (count < 1) return;
             for (int i = 0; i < 2; i++)
             {
-                var pen = new Pen(i == 0 ? Color.Black : color)
+                using var pen = new Pen(i == 0 ? Color.Black : color)
                 {
                     Width = i == 0 ? (int)(LineWidth * 1.5) : LineWidth,
                     DashStyle = i == 0 ? DashStyle.Solid : style,
@@ -148,7 +148,7 @@ namespace MelnoRix
         {
             for (int i = 0; i < 2; i++)
             {
-                var pen = new Pen(i == 0 ? Color.Black : color)
+                using var pen = new Pen(i == 0 ? Color.Black : color)
                 {
                     Width = i == 0 ? (int)(LineWidth * 1.5) : LineWidth
                 };
@@ -171,7 +171,7 @@ namespace MelnoRix
             var center = new PointF(buf[0].X + (buf[1].X - buf[0].X) / 2, buf[0].Y + (buf[1].Y - buf[0].Y) / 2);
             for (int i = 0; i < 2; i++)
             {
-                var pen = new Pen(i == 0 ? Color.Black : color)
+                using var pen = new Pen(i == 0 ? Color.Black : color)
                 {
                     Width = i == 0 ? (int)(LineWidth * 1.5) : LineWidth
                 };
@@ -209,7 +209,7 @@ namespace MelnoRix
         {
             if (String.IsNullOrEmpty(text))
                 return;
-            var font = new Font(DefaultFaceName, FontSize);
+            using var font = new Font(DefaultFaceName, FontSize);
             var point = GetTextPoint(anchorPoint, bounds, alignmentX);
             var stringSize = graphics.MeasureString(text, font);
             var dy = anchorPoint == null || anchorPoint.Value.Y <= point.Y ? 0 : -(int)stringSize.Height;
@@ -218,7 +218,8 @@ namespace MelnoRix
                 textBounds.X = textBounds.X - textBounds.Width / 2;
             else if (alignmentX == StringAlignment.Far)
                 textBounds.X = textBounds.X - textBounds.Width;
-            graphics.FillRectangle(new SolidBrush(Color.FromArgb(128, 0, 0, 0)), textBounds);
+            using (var shade = new SolidBrush(Color.FromArgb(128, 0, 0, 0)))
+                graphics.FillRectangle(shade, textBounds);
             graphics.DrawString(text, font, TextColor, textBounds.Left + 2, textBounds.Top);
             if (isAnchorVisible && anchorPoint != null && bounds != null)
                 DrawLine(graphics, new Point[] { anchorPoint.Value, new Point(Math.Abs(anchorPoint.Value.X - textBounds.Left) < Math.Abs(anchorPoint.Value.X - textBounds.Right) ? textBounds.Left : textBounds.Right, Math.Abs(anchorPoint.Value.Y - textBounds.Top) < Math.Abs(anchorPoint.Value.Y - textBounds.Bottom) ? textBounds.Top : textBounds.Bottom) },
