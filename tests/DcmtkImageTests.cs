@@ -198,6 +198,9 @@ namespace Tests
                     Assert.Equal(1, image.setMinMaxWindow());
                     var first = new byte[] { 255, 249, 242, 236 };
                     Assert.Equal(first, Output(image));
+                    // Of eight values, 5% cuts none from either end: the same window
+                    Assert.Equal(1, image.setHistogramWindow());
+                    Assert.Equal(first, Output(image));
                     // INVERSE is what MONOCHROME1 implies already
                     Assert.Equal(1, image.setPresentationLutShape(ES_PresentationLut.ESP_Inverse));
                     Assert.Equal(first, Output(image));

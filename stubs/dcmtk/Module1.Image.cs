@@ -339,13 +339,13 @@ internal static unsafe partial class Module1
         return WindowFromValues(state, values, "Min-Max Window");
     }
 
-    // The values left after thresh of them is cut from each end of the histogram
+    // The values of all frames left after thresh of them is cut from each end of the histogram
     internal static int SetHistogramWindow(DicomImage* image, double thresh)
     {
         var state = ImageOf(image);
         if (!Monochrome(state) || thresh < 0 || thresh >= 0.5)
             return 0;
-        var sorted = state.Frames[0].OrderBy(v => v).ToList();
+        var sorted = state.Frames.SelectMany(f => f).OrderBy(v => v).ToList();
         int cut = (int)(sorted.Count * thresh);
         return WindowFromValues(state, sorted.Skip(cut).Take(sorted.Count - 2 * cut), "Histogram Window");
     }
