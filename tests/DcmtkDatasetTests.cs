@@ -82,14 +82,16 @@ namespace Tests
             file.UShorts(0x6001, 0x0010, 4);     // odd group: no entry, UN
             file.UShorts(0x0011, 0x1001, 4);     // odd group, any element: SH
             file.UShorts(0x0012, 0x1001, 4);     // even group: no entry, UN
+            file.Text(0x4001, 0x0010, "LO", "ACME 1.0");    // private reservation: no entry, UN
+            file.Text(0x4001, 0x1010, "LO", "Name");        // the entry of its creator: LO
             var path = file.Save();
             using (var dataset = new DcmItem())
             using (var remainder = new DcmItem())
             {
                 dataset.read(new DcmInputFileStream(path), E_TransferSyntax.EXS_LittleEndianImplicit);
                 Assert.True(dataset.containsExtendedCharacters());
-                // Counted in the explicit syntax, the two UN elements have 12-byte headers
-                uint length = (uint)file.Length + 8;
+                // Counted in the explicit syntax, the three UN elements have 12-byte headers
+                uint length = (uint)file.Length + 12;
                 Assert.Equal(length, dataset.getLength(E_TransferSyntax.EXS_LittleEndianExplicit, E_EncodingType.EET_UndefinedLength));
                 // A second read reads nothing more
                 dataset.read(new DcmInputFileStream(path), E_TransferSyntax.EXS_LittleEndianImplicit);

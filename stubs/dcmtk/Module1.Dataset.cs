@@ -107,8 +107,9 @@ internal static unsafe partial class Module1
         return Condition(input?.Data != null && state != null && (state.Ready || Read(obj, state, input, xfer == E_TransferSyntax.EXS_LittleEndianExplicit)));
     }
 
-    // The VR of an element read in the implicit syntax: the one the global data dictionary holds, else UN
-    private static string DictionaryVR(ushort group, ushort element)
+    // The VR of an element read in the implicit syntax: the one the global data dictionary holds for
+    // it and its private creator, else UN
+    private static string DictionaryVR(ushort group, ushort element, string creator)
     {
         lock (Sync)
             if (_dataDictionary == null)
@@ -116,7 +117,17 @@ internal static unsafe partial class Module1
                 _dataDictionary = (DcmDataDictionary*)@new(40u);
                 LoadDictionary(_dataDictionary, true, true);
             }
-        return FindVR(_dataDictionary, group, element)?.ToString().Substring(4) ?? "UN";
+        return FindVR(_dataDictionary, group, element, creator)?.ToString().Substring(4) ?? "UN";
+    }
+
+    // The creator of a private tag (gggg,xxee): the value of its reservation (gggg,00xx) that the item read before it
+    private static string PrivateCreator(List<IntPtr> elements, ushort group, ushort element)
+    {
+        var reservation = new DcmTagKey { group = group, element = (ushort)(element >> 8) };
+        if (!bzu(&reservation))
+            return null;
+        var creator = elements.Select(e => Get<ElementState>((void*)e)).LastOrDefault(e => e != null && e.Group == group && e.Element == element >> 8);
+        return creator == null ? null : Encoding.ASCII.GetString(creator.Value).TrimEnd(' ', '\0');
     }
 
     private static bool Read(void* block, DataObject state, StreamState input, bool explicitVR)
@@ -151,7 +162,7 @@ internal static unsafe partial class Module1
                 length = BitConverter.ToUInt32(data, (int)input.Position);
                 input.Position += 4;
                 if (group != 0xFFFE)
-                    vr = DictionaryVR(group, tag);
+                    vr = DictionaryVR(group, tag, PrivateCreator(children, group, tag));
             }
             if (group == 0xFFFE && (tag == 0xE00D || tag == 0xE0DD))
                 break;

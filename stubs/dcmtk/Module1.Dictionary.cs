@@ -252,12 +252,14 @@ internal static unsafe partial class Module1
         ((int*)dict)[7] = state.Repeating.Count;
     }
 
-    // The VR that the dictionary holds for a public tag: a normal entry first, then a repeating one
-    private static DcmEVR? FindVR(DcmDataDictionary* dict, ushort group, ushort element)
+    // The VR that the dictionary holds for a tag and its private creator (null for none): a normal
+    // entry first, then a repeating one. With a creator, the element's low byte alone matches too.
+    private static DcmEVR? FindVR(DcmDataDictionary* dict, ushort group, ushort element, string creator)
     {
-        uint key = (uint)group << 16 | element;
-        var normal = HashDictOf((DcmHashDict*)dict).Entries.Find(e => e.Key == key && e.Creator == null);
-        var entry = normal?.Entry ?? DataDictOf(dict).Repeating.Find(r => r.Creator == null && r.Holds(group, element))?.Entry;
+        var low = creator == null ? element : (ushort)(element & 0xFF);
+        var entries = HashDictOf((DcmHashDict*)dict).Entries.Where(e => e.Creator == creator).ToList();
+        var normal = entries.Find(e => e.Key == ((uint)group << 16 | element)) ?? entries.Find(e => e.Key == ((uint)group << 16 | low));
+        var entry = normal?.Entry ?? DataDictOf(dict).Repeating.Find(r => r.Creator == creator && (r.Holds(group, element) || r.Holds(group, low)))?.Entry;
         return entry == null ? (DcmEVR?)null : (DcmEVR)(*(int*)((byte*)entry.Value + 16));
     }
 
