@@ -55,25 +55,25 @@ internal static unsafe partial class Module1
         return state;
     }
 
-    internal static DcmItem* SetItemValue(DcmItem* item)
+    internal static DcmItem* ConstructItem(DcmItem* item)
     {
         Construct(item, null, UndefinedLength, new ItemState());
         return item;
     }
 
-    internal static DcmLongString* SetLongStringValue(DcmLongString* element, DcmTag* tag, uint len)
+    internal static DcmLongString* ConstructLongString(DcmLongString* element, DcmTag* tag, uint len)
     {
         Construct(element, tag, len, new ElementState { VR = "LO" });
         return element;
     }
 
-    internal static DcmUnsignedShort* SetUnsignedShortValue(DcmUnsignedShort* element, DcmTag* tag, uint len)
+    internal static DcmUnsignedShort* ConstructUnsignedShort(DcmUnsignedShort* element, DcmTag* tag, uint len)
     {
         Construct(element, tag, len, new ElementState { VR = "US" });
         return element;
     }
 
-    internal static DcmSequenceOfItems* SetSequenceOfItemsValue(DcmSequenceOfItems* sequence, DcmTag* tag, uint len, bool readAsUN)
+    internal static DcmSequenceOfItems* ConstructSequenceOfItems(DcmSequenceOfItems* sequence, DcmTag* tag, uint len, bool readAsUN)
     {
         Construct(sequence, tag, len, new SequenceState());
         return sequence;
@@ -82,7 +82,7 @@ internal static unsafe partial class Module1
     // The virtual destructor of DcmObject and its subclasses: what it read goes with it
     internal static void DeleteObject(DcmObject* obj) => Free((IntPtr)obj);
 
-    internal static DcmInputFileStream* SetInputFileStreamValue(DcmInputFileStream* stream, sbyte* fileName, long offset)
+    internal static DcmInputFileStream* ConstructInputFileStream(DcmInputFileStream* stream, sbyte* fileName, long offset)
     {
         var path = Bytestring(fileName);
         Set(stream, new StreamState { Data = File.Exists(path) ? File.ReadAllBytes(path) : null, Position = offset });
@@ -115,7 +115,7 @@ internal static unsafe partial class Module1
             if (_dataDictionary == null)
             {
                 _dataDictionary = (DcmDataDictionary*)@new(40u);
-                LoadDictionary(_dataDictionary, true, true);
+                ReloadDictionaries(_dataDictionary, true, true);
             }
         return FindVR(_dataDictionary, group, element, creator)?.ToString().Substring(4) ?? "UN";
     }
@@ -124,7 +124,7 @@ internal static unsafe partial class Module1
     private static string PrivateCreator(List<IntPtr> elements, ushort group, ushort element)
     {
         var reservation = new DcmTagKey { group = group, element = (ushort)(element >> 8) };
-        if (!bzu(&reservation))
+        if (!IsPrivateReservation(&reservation))
             return null;
         var creator = elements.Select(e => Get<ElementState>((void*)e)).LastOrDefault(e => e != null && e.Group == group && e.Element == element >> 8);
         return creator == null ? null : Encoding.ASCII.GetString(creator.Value).TrimEnd(' ', '\0');

@@ -33,7 +33,7 @@ internal static unsafe partial class Module1
             return HashDicts[(IntPtr)dict];
     }
 
-    internal static void SetHashDictSize(DcmHashDict* dict, int hashTabLen)
+    internal static void ConstructHashDict(DcmHashDict* dict, int hashTabLen)
     {
         lock (Sync)
         {
@@ -84,7 +84,7 @@ internal static unsafe partial class Module1
     }
 
     // DcmHashDict::clear
-    internal static void ResetHashDict(DcmHashDict* dict)
+    internal static void ClearHashDict(DcmHashDict* dict)
     {
         var state = HashDictOf(dict);
         state.Entries.ForEach(e => ReleaseEntry(dict, e.Entry));
@@ -93,9 +93,9 @@ internal static unsafe partial class Module1
     }
 
     // ~DcmHashDict
-    internal static void ClearHashDict(DcmHashDict* dict)
+    internal static void DeleteHashDict(DcmHashDict* dict)
     {
-        ResetHashDict(dict);
+        ClearHashDict(dict);
         lock (Sync)
         {
             HashDictIds.Remove(((int*)dict)[0]);
@@ -114,7 +114,7 @@ internal static unsafe partial class Module1
     }
 
     // ++: one entry on, up to the end
-    internal static void ResetHashDictIterator(DcmHashDictIterator* iterator)
+    internal static void AdvanceHashDictIterator(DcmHashDictIterator* iterator)
     {
         IntPtr dict;
         lock (Sync)
@@ -125,7 +125,7 @@ internal static unsafe partial class Module1
     }
 
     // !=
-    internal static bool operator_bool_DcmHashDictIterator(DcmHashDictIterator* x, DcmHashDictIterator* y) =>
+    internal static bool HashDictIteratorsDiffer(DcmHashDictIterator* x, DcmHashDictIterator* y) =>
         ((int*)x)[1] != ((int*)y)[1] || ((int*)x)[3] != ((int*)y)[3];
 
     // DcmDataDictionary: its hash dictionary of normal entries at 0 (count at 16), the repeating
@@ -165,7 +165,7 @@ internal static unsafe partial class Module1
             if (!DataDicts.TryGetValue((IntPtr)dict, out var state))
             {
                 DataDicts[(IntPtr)dict] = state = new DataDictState();
-                SetHashDictSize((DcmHashDict*)dict, 2047);
+                ConstructHashDict((DcmHashDict*)dict, 2047);
             }
             return state;
         }
@@ -180,9 +180,9 @@ internal static unsafe partial class Module1
 
     // DcmDataDictionary::reloadDictionaries: the skeleton, then the files that DCMDICTPATH names.
     // There is no built-in dictionary compiled into the stand-in: asking for it fails.
-    internal static bool LoadDictionary(DcmDataDictionary* dict, bool loadBuiltin, bool loadExternal)
+    internal static bool ReloadDictionaries(DcmDataDictionary* dict, bool loadBuiltin, bool loadExternal)
     {
-        ResetDictionary(dict);
+        ClearDictionary(dict);
         foreach (var line in Skeleton)
             AddDictionaryLine(dict, line, false);
         ((int*)dict)[8] = ((int*)dict)[4] + ((int*)dict)[7];
@@ -198,10 +198,10 @@ internal static unsafe partial class Module1
     }
 
     // DcmDataDictionary::clear
-    internal static void ResetDictionary(DcmDataDictionary* dict)
+    internal static void ClearDictionary(DcmDataDictionary* dict)
     {
         var state = DataDictOf(dict);
-        ResetHashDict((DcmHashDict*)dict);
+        ClearHashDict((DcmHashDict*)dict);
         state.Repeating.ForEach(e => ReleaseEntry(dict, e.Entry));
         state.Repeating.Clear();
         ((int*)dict)[7] = 0;
@@ -210,10 +210,10 @@ internal static unsafe partial class Module1
     }
 
     // ~DcmDataDictionary
-    internal static void ClearDictionary(DcmDataDictionary* dict)
+    internal static void DeleteDictionary(DcmDataDictionary* dict)
     {
-        ResetDictionary(dict);
-        ClearHashDict((DcmHashDict*)dict);
+        ClearDictionary(dict);
+        DeleteHashDict((DcmHashDict*)dict);
         lock (Sync)
             DataDicts.Remove((IntPtr)dict);
     }
@@ -233,7 +233,7 @@ internal static unsafe partial class Module1
         Own(dict, (IntPtr)entry);
         var vr = (int)evr;
         var texts = new[] { Marshal.StringToHGlobalAnsi(name), Marshal.StringToHGlobalAnsi(version), Marshal.StringToHGlobalAnsi(tag.Creator) };
-        SetDictEntryValue(entry, tag.Group, tag.Element, (DcmVR*)&vr, (sbyte*)texts[0], (sbyte*)texts[1], (sbyte*)texts[2]);
+        ConstructDictEntry(entry, tag.Group, tag.Element, (DcmVR*)&vr, (sbyte*)texts[0], (sbyte*)texts[1], (sbyte*)texts[2]);
         Array.ForEach(texts, Marshal.FreeHGlobal);
         if (!tag.IsRange)
         {

@@ -224,7 +224,7 @@ internal static unsafe partial class Module1
         return true;
     }
 
-    internal static void ClearDicomImage(DicomImage* image)
+    internal static void DeleteDicomImage(DicomImage* image)
     {
         lock (Sync)
             Images.Remove(((int*)image)[4]);
@@ -255,9 +255,9 @@ internal static unsafe partial class Module1
 
     internal static double GetHeightWidthRatio(DicomImage* image) => ImageOf(image) is ImageState state && state.Ratio != 0 ? 1 / state.Ratio : 0;
 
-    internal static int SetImageBrightness(DiImage* handle, double ratio) => SetRatio(ImageOf(handle), ratio);
+    internal static int SetWidthHeightRatio(DiImage* handle, double ratio) => SetRatio(ImageOf(handle), ratio);
 
-    internal static int SetImageContrast(DiImage* handle, double ratio) => SetRatio(ImageOf(handle), ratio > 0 ? 1 / ratio : 0);
+    internal static int SetHeightWidthRatio(DiImage* handle, double ratio) => SetRatio(ImageOf(handle), ratio > 0 ? 1 / ratio : 0);
 
     private static int SetRatio(ImageState state, double ratio)
     {
@@ -585,7 +585,7 @@ internal static unsafe partial class Module1
         state.Columns = newColumns;
     }
 
-    internal static int SetDicomImageWindow(DicomImage* image, int horz, int vert)
+    internal static int FlipImage(DicomImage* image, int horz, int vert)
     {
         var state = ImageOf(image);
         if (state == null)
@@ -595,7 +595,7 @@ internal static unsafe partial class Module1
         return 1;
     }
 
-    internal static int SetDicomImageFrame(DicomImage* image, int degree)
+    internal static int RotateImage(DicomImage* image, int degree)
     {
         var state = ImageOf(image);
         int turns = ((degree % 360) + 360) % 360 / 90;
@@ -877,7 +877,7 @@ internal static unsafe partial class Module1
 
     // writeFrameToDataset(item, bits, frame, planar): the rendered frame, monochrome as MONOCHROME2
     // (mapped back through the inverse presentation LUT where one is set), color as RGB
-    internal static int SetImageFromItem(DiImage* handle, DcmItem* item, uint frame, int bits, int planar)
+    internal static int WriteFrameToDataset(DiImage* handle, DcmItem* item, uint frame, int bits, int planar)
     {
         var state = ImageOf(handle);
         var output = Get<ItemState>(item) == null ? null : Render(state, bits, frame);

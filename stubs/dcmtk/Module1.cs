@@ -100,15 +100,15 @@ internal static unsafe partial class Module1
     }
 
     // DcmTagKey::isGroupLength: (gggg,0000)
-    internal static bool bzs(DcmTagKey* key) => key->element == 0;
+    internal static bool IsGroupLength(DcmTagKey* key) => key->element == 0;
 
     // DcmTagKey::isPrivate: odd group above 7, not 0xFFFF
-    internal static bool bzt(DcmTagKey* key) => (key->group & 1) != 0 && key->group > 7 && key->group != 0xFFFF;
+    internal static bool IsPrivate(DcmTagKey* key) => (key->group & 1) != 0 && key->group > 7 && key->group != 0xFFFF;
 
     // DcmTagKey::isPrivateReservation: private, element 0x0010 to 0x00FF
-    internal static bool bzu(DcmTagKey* key) => bzt(key) && key->element >= 0x10 && key->element <= 0xFF;
+    internal static bool IsPrivateReservation(DcmTagKey* key) => IsPrivate(key) && key->element >= 0x10 && key->element <= 0xFF;
 
-    internal static DcmTag* SetTagValue(DcmTag* tag, ushort g, ushort e)
+    internal static DcmTag* ConstructTag(DcmTag* tag, ushort g, ushort e)
     {
         tag->group = g;
         tag->element = e;
@@ -122,7 +122,7 @@ internal static unsafe partial class Module1
     internal static void SetVRType(DcmVR* vr, DcmEVR evr) => *(int*)vr = (int)evr >= 0 && (int)evr < 44 ? (int)evr : (int)DcmEVR.EVR_UNKNOWN;
 
     // DcmDictEntry: EVR at 16, tag name at 20, standard version at 32, private creator at 48
-    internal static DcmDictEntry* SetDictEntryValue(DcmDictEntry* entry, ushort g, ushort e, DcmVR* vr, sbyte* name, sbyte* version, sbyte* creator)
+    internal static DcmDictEntry* ConstructDictEntry(DcmDictEntry* entry, ushort g, ushort e, DcmVR* vr, sbyte* name, sbyte* version, sbyte* creator)
     {
         entry->group = g;
         entry->element = e;
@@ -134,7 +134,7 @@ internal static unsafe partial class Module1
     }
 
     // DicomDirInterface: the DICOMDIR held (a pointer at 8, none yet) and the mode bytes 16 to 25
-    internal static DicomDirInterface* SetDicomDirValue(DicomDirInterface* dir)
+    internal static DicomDirInterface* ConstructDicomDirInterface(DicomDirInterface* dir)
     {
         for (int i = 21; i <= 24; i++)
             ((byte*)dir)[i] = 1;
@@ -156,15 +156,15 @@ internal static unsafe partial class Module1
         return old;
     }
 
-    internal static bool SetDicomDirFlag(DicomDirInterface* dir, bool newMode) => SwapMode(dir, 16, newMode);
-    internal static bool SetDicomDirOptionFlag(DicomDirInterface* dir, bool newMode) => SwapMode(dir, 17, newMode);
-    internal static bool SetDicomDirCheckFlag(DicomDirInterface* dir, bool newMode) => SwapMode(dir, 18, newMode);
-    internal static bool SetDicomDirStrictFlag(DicomDirInterface* dir, bool newMode) => SwapMode(dir, 19, newMode);
-    internal static bool SetDicomDirAppendFlag(DicomDirInterface* dir, bool newMode) => SwapMode(dir, 20, newMode);
-    internal static bool SetDicomDirCompressFlag(DicomDirInterface* dir, bool newMode) => SwapMode(dir, 25, newMode);
+    internal static bool EnableAbortMode(DicomDirInterface* dir, bool newMode) => SwapMode(dir, 16, newMode);
+    internal static bool EnableMapFilenamesMode(DicomDirInterface* dir, bool newMode) => SwapMode(dir, 17, newMode);
+    internal static bool EnableInventMode(DicomDirInterface* dir, bool newMode) => SwapMode(dir, 18, newMode);
+    internal static bool EnableInventPatientIDMode(DicomDirInterface* dir, bool newMode) => SwapMode(dir, 19, newMode);
+    internal static bool EnableRetiredSOPClassSupport(DicomDirInterface* dir, bool newMode) => SwapMode(dir, 20, newMode);
+    internal static bool EnableIconImageMode(DicomDirInterface* dir, bool newMode) => SwapMode(dir, 25, newMode);
     // The disable setters store newMode as given: the check is off when it is false, on when it is true
-    internal static bool SetDicomDirNewFlag(DicomDirInterface* dir, bool newMode) => SwapMode(dir, 21, newMode);
-    internal static bool SetDicomDirOverwriteFlag(DicomDirInterface* dir, bool newMode) => SwapMode(dir, 22, newMode);
-    internal static bool SetDicomDirReadFlag(DicomDirInterface* dir, bool newMode) => SwapMode(dir, 23, newMode);
-    internal static bool SetDicomDirWriteFlag(DicomDirInterface* dir, bool newMode) => SwapMode(dir, 24, newMode);
+    internal static bool DisableEncodingCheck(DicomDirInterface* dir, bool newMode) => SwapMode(dir, 21, newMode);
+    internal static bool DisableResolutionCheck(DicomDirInterface* dir, bool newMode) => SwapMode(dir, 22, newMode);
+    internal static bool DisableTransferSyntaxCheck(DicomDirInterface* dir, bool newMode) => SwapMode(dir, 23, newMode);
+    internal static bool DisableConsistencyCheck(DicomDirInterface* dir, bool newMode) => SwapMode(dir, 24, newMode);
 }

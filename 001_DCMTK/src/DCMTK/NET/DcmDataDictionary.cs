@@ -23,7 +23,7 @@ namespace DCMTK.NET
             {
                 if (allocated != null)
                 {
-                    Module1.LoadDictionary(allocated, loadBuiltin, loadExternal);
+                    Module1.ReloadDictionaries(allocated, loadBuiltin, loadExternal);
                 }
                 constructed = true;
             }

@@ -22,7 +22,7 @@ namespace DCMTK.NET {
       IntPtr name = Marshal.StringToHGlobalAnsi(fileName);
       try {
         if (allocated != null) {
-          result = Module1.SetInputFileStreamValue(allocated, (sbyte*) name, offset);
+          result = Module1.ConstructInputFileStream(allocated, (sbyte*) name, offset);
         }
         constructed = true;
       } finally {

@@ -22,7 +22,7 @@ namespace DCMTK.NET
             global::DcmItem* created;
             try
             {
-                created = memory != null ? Module1.SetItemValue(memory) : null;
+                created = memory != null ? Module1.ConstructItem(memory) : null;
                 constructed = true;
             }
             finally

@@ -24,7 +24,7 @@ namespace DCMTK.NET
             try
             {
                 created = memory != null
-                    ? Module1.SetLongStringValue(memory, tag._dcmtk.op_Implicit(), len)
+                    ? Module1.ConstructLongString(memory, tag._dcmtk.op_Implicit(), len)
                     : null;
                 constructed = true;
             }

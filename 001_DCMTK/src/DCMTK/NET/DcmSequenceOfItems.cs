@@ -23,7 +23,7 @@ namespace DCMTK.NET
             try
             {
                 created = memory != null
-                    ? Module1.SetSequenceOfItemsValue(memory, tag._dcmtk.op_Implicit(), len, readAsUN)
+                    ? Module1.ConstructSequenceOfItems(memory, tag._dcmtk.op_Implicit(), len, readAsUN)
                     : null;
                 constructed = true;
             }

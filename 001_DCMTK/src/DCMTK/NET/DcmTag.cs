@@ -21,7 +21,7 @@ namespace DCMTK.NET {
       global::DcmTag* result = null;
       try {
         if (allocated != null) {
-          result = Module1.SetTagValue(allocated, g, e);
+          result = Module1.ConstructTag(allocated, g, e);
         }
         constructed = true;
       } finally {

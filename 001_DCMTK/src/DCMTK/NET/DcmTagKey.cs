@@ -132,9 +132,9 @@ namespace DCMTK.NET {
         [return: MarshalAs(UnmanagedType.U1)]
         public unsafe System.Boolean isGroupLength()
         {
-            // The result comes straight from Module1.bzs on the native key. The one-byte return
+            // The result comes straight from Module1.IsGroupLength on the native key. The one-byte return
             // marshalling matches a native bool.
-            System.Boolean ret = Module1.bzs(_dcmtk.GetTagKey());
+            System.Boolean ret = Module1.IsGroupLength(_dcmtk.GetTagKey());
             System.GC.KeepAlive(this);
             return ret;
         }
@@ -148,9 +148,9 @@ namespace DCMTK.NET {
         [return: MarshalAs(UnmanagedType.U1)]
         public unsafe System.Boolean isPrivate()
         {
-            // The result comes straight from Module1.bzt on the native key, with no managed check
+            // The result comes straight from Module1.IsPrivate on the native key, with no managed check
             // added.
-            System.Boolean ret = Module1.bzt(_dcmtk.GetTagKey());
+            System.Boolean ret = Module1.IsPrivate(_dcmtk.GetTagKey());
             System.GC.KeepAlive(this);
             return ret;
         }
@@ -165,9 +165,9 @@ namespace DCMTK.NET {
         [return: MarshalAs(UnmanagedType.U1)]
         public unsafe System.Boolean isPrivateReservation()
         {
-            // The result comes straight from Module1.bzu on the native key, with no managed check
+            // The result comes straight from Module1.IsPrivateReservation on the native key, with no managed check
             // added.
-            System.Boolean ret = Module1.bzu(_dcmtk.GetTagKey());
+            System.Boolean ret = Module1.IsPrivateReservation(_dcmtk.GetTagKey());
             System.GC.KeepAlive(this);
             return ret;
         }

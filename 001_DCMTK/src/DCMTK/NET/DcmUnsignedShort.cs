@@ -23,7 +23,7 @@ namespace DCMTK.NET
             try
             {
                 created = memory != null
-                    ? Module1.SetUnsignedShortValue(memory, tag._dcmtk.op_Implicit(), len)
+                    ? Module1.ConstructUnsignedShort(memory, tag._dcmtk.op_Implicit(), len)
                     : null;
                 constructed = true;
             }

@@ -38,7 +38,7 @@ namespace DCMTK.NET {
 			global::DicomDirInterface* result = null;
 			try {
 				if (allocated != null) {
-					result = Module1.SetDicomDirValue(allocated);
+					result = Module1.ConstructDicomDirInterface(allocated);
 				}
 				constructed = true;
 			} finally {
@@ -122,61 +122,61 @@ namespace DCMTK.NET {
 		}
 		[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 		public unsafe bool enableAbortMode([MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool newMode) {
-			bool ret = Module1.SetDicomDirFlag(_dcmtk.obj(), newMode);
+			bool ret = Module1.EnableAbortMode(_dcmtk.obj(), newMode);
 			GC.KeepAlive(this);
 			return ret;
 		}
 		[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 		public unsafe bool enableMapFilenamesMode([MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool newMode) {
-			bool ret = Module1.SetDicomDirOptionFlag(_dcmtk.obj(), newMode);
+			bool ret = Module1.EnableMapFilenamesMode(_dcmtk.obj(), newMode);
 			GC.KeepAlive(this);
 			return ret;
 		}
 		[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 		public unsafe bool enableInventMode([MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool newMode) {
-			bool ret = Module1.SetDicomDirCheckFlag(_dcmtk.obj(), newMode);
+			bool ret = Module1.EnableInventMode(_dcmtk.obj(), newMode);
 			GC.KeepAlive(this);
 			return ret;
 		}
 		[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 		public unsafe bool enableInventPatientIDMode([MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool newMode) {
-			bool ret = Module1.SetDicomDirStrictFlag(_dcmtk.obj(), newMode);
+			bool ret = Module1.EnableInventPatientIDMode(_dcmtk.obj(), newMode);
 			GC.KeepAlive(this);
 			return ret;
 		}
 		[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 		public unsafe bool enableRetiredSOPClassSupport([MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool newMode) {
-			bool ret = Module1.SetDicomDirAppendFlag(_dcmtk.obj(), newMode);
+			bool ret = Module1.EnableRetiredSOPClassSupport(_dcmtk.obj(), newMode);
 			GC.KeepAlive(this);
 			return ret;
 		}
 		[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 		public unsafe bool enableIconImageMode([MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool newMode) {
-			bool ret = Module1.SetDicomDirCompressFlag(_dcmtk.obj(), newMode);
+			bool ret = Module1.EnableIconImageMode(_dcmtk.obj(), newMode);
 			GC.KeepAlive(this);
 			return ret;
 		}
 		[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 		public unsafe bool disableEncodingCheck([MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool newMode) {
-			bool ret = Module1.SetDicomDirNewFlag(_dcmtk.obj(), newMode);
+			bool ret = Module1.DisableEncodingCheck(_dcmtk.obj(), newMode);
 			GC.KeepAlive(this);
 			return ret;
 		}
 		[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 		public unsafe bool disableResolutionCheck([MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool newMode) {
-			bool ret = Module1.SetDicomDirOverwriteFlag(_dcmtk.obj(), newMode);
+			bool ret = Module1.DisableResolutionCheck(_dcmtk.obj(), newMode);
 			GC.KeepAlive(this);
 			return ret;
 		}
 		[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 		public unsafe bool disableTransferSyntaxCheck([MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool newMode) {
-			bool ret = Module1.SetDicomDirReadFlag(_dcmtk.obj(), newMode);
+			bool ret = Module1.DisableTransferSyntaxCheck(_dcmtk.obj(), newMode);
 			GC.KeepAlive(this);
 			return ret;
 		}
 		[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 		public unsafe bool disableConsistencyCheck([MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool newMode) {
-			bool ret = Module1.SetDicomDirWriteFlag(_dcmtk.obj(), newMode);
+			bool ret = Module1.DisableConsistencyCheck(_dcmtk.obj(), newMode);
 			GC.KeepAlive(this);
 			return ret;
 		}

@@ -117,7 +117,7 @@ namespace DCMTK.NET
 				int num2;
 				if (num != 0u)
 				{
-					num2 = Module1.SetImageBrightness((global::DiImage*)num, ratio);
+					num2 = Module1.SetWidthHeightRatio((global::DiImage*)num, ratio);
 				}
 				else
 				{
@@ -138,7 +138,7 @@ namespace DCMTK.NET
 				int num2;
 				if (num != 0u)
 				{
-					num2 = Module1.SetImageContrast((global::DiImage*)num, ratio);
+					num2 = Module1.SetHeightWidthRatio((global::DiImage*)num, ratio);
 				}
 				else
 				{
@@ -957,7 +957,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.SetDicomImageWindow(this._dcmtk.obj(), 1, 0);
+				int num = Module1.FlipImage(this._dcmtk.obj(), 1, 0);
 				result = num;
 			}
 			GC.KeepAlive(this);
@@ -969,7 +969,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.SetDicomImageWindow(this._dcmtk.obj(), horz, vert);
+				int num = Module1.FlipImage(this._dcmtk.obj(), horz, vert);
 				result = num;
 			}
 			GC.KeepAlive(this);
@@ -981,7 +981,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.SetDicomImageFrame(this._dcmtk.obj(), degree);
+				int num = Module1.RotateImage(this._dcmtk.obj(), degree);
 				result = num;
 			}
 			GC.KeepAlive(this);
@@ -1013,7 +1013,7 @@ namespace DCMTK.NET
 				int num2;
 				if (num != 0u)
 				{
-					num2 = Module1.SetImageFromItem((global::DiImage*)num, ptr, frame, bits, planar);
+					num2 = Module1.WriteFrameToDataset((global::DiImage*)num, ptr, frame, bits, planar);
 				}
 				else
 				{

@@ -64,7 +64,7 @@ namespace DCMTK.NET
             {
                 if (allocated != null)
                 {
-                    result = Module1.SetDictEntryValue(allocated, g, e, vr._dcmtk.GetVR(), (sbyte*)strings[0], (sbyte*)strings[1], (sbyte*)strings[2]);
+                    result = Module1.ConstructDictEntry(allocated, g, e, vr._dcmtk.GetVR(), (sbyte*)strings[0], (sbyte*)strings[1], (sbyte*)strings[2]);
                 }
                 constructed = true;
             }
@@ -153,7 +153,7 @@ namespace DCMTK.NET
         }
         private unsafe void InitObj(int hashTabLen)
         {
-            // The 20-byte block holds five 32-bit slots, all zeroed before SetHashDictSize runs.
+            // The 20-byte block holds five 32-bit slots, all zeroed before ConstructHashDict runs.
             // size() later reads the fifth slot at offset 16.
             var allocated = (global::DcmHashDict*)Module1.@new(20u);
             bool constructed = false;
@@ -170,11 +170,11 @@ namespace DCMTK.NET
                     ((int*)allocated)[2] = 0;
                     ((int*)allocated)[3] = 0;
                     ((int*)allocated)[4] = 0;
-                    Module1.SetHashDictSize(allocated, hashTabLen);
+                    Module1.ConstructHashDict(allocated, hashTabLen);
                     result = allocated;
                 }
 
-                // This is reached only when SetHashDictSize returns normally. If it throws, the
+                // This is reached only when ConstructHashDict returns normally. If it throws, the
                 // flag stays false and the finally frees the raw block.
                 constructed = true;
             }
@@ -203,7 +203,7 @@ namespace DCMTK.NET
         }
         public unsafe void clear()
         {
-            Module1.ResetHashDict(_dcmtk.HashDictPointer());
+            Module1.ClearHashDict(_dcmtk.HashDictPointer());
             GC.KeepAlive(this);
         }
         public unsafe void put(DcmDictEntry e)
@@ -346,7 +346,7 @@ namespace DCMTK.NET
         {
             // This result comes from the native function and not from the two slots that ==
             // compares, so == and != agree only as far as that function does.
-            bool ret = Module1.operator_bool_DcmHashDictIterator(x._dcmtk.op_Implicit(), y._dcmtk.op_Implicit());
+            bool ret = Module1.HashDictIteratorsDiffer(x._dcmtk.op_Implicit(), y._dcmtk.op_Implicit());
 
             return ret;
         }
@@ -354,7 +354,7 @@ namespace DCMTK.NET
         [return: MarshalAs(UnmanagedType.U1)]
         public unsafe bool op_Inequality(DcmHashDictIterator x)
         {
-            bool ret = Module1.operator_bool_DcmHashDictIterator(_dcmtk.IteratorPointer(), x._dcmtk.IteratorPointer());
+            bool ret = Module1.HashDictIteratorsDiffer(_dcmtk.IteratorPointer(), x._dcmtk.IteratorPointer());
             GC.KeepAlive(this);
             return ret;
         }
@@ -363,7 +363,7 @@ namespace DCMTK.NET
         {
             // Changes x in place and returns the same instance. Prefix and postfix ++ therefore
             // give the same, already-changed object.
-            Module1.ResetHashDictIterator(x._dcmtk.IteratorPointer());
+            Module1.AdvanceHashDictIterator(x._dcmtk.IteratorPointer());
             return x;
         }
         public void NoOpIterator()
@@ -829,7 +829,7 @@ namespace DCMTK.NET
         {
             // The native result is returned unchanged, and the count and loaded-flag getters read
             // whatever state the native call leaves behind.
-            bool ret = Module1.LoadDictionary(_dcmtk.DataDictPointer(), loadBuiltin, loadExternal);
+            bool ret = Module1.ReloadDictionaries(_dcmtk.DataDictPointer(), loadBuiltin, loadExternal);
             GC.KeepAlive(this);
             return ret;
         }
@@ -843,7 +843,7 @@ namespace DCMTK.NET
         }
         public unsafe void clear()
         {
-            Module1.ResetDictionary(_dcmtk.DataDictPointer());
+            Module1.ClearDictionary(_dcmtk.DataDictPointer());
             GC.KeepAlive(this);
         }
        

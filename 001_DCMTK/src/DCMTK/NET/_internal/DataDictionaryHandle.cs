@@ -18,7 +18,7 @@ namespace DCMTK.NET._internal {
         global::DcmDataDictionary* e = pObj;
         if (0 != (long) e) {
           d = e;
-          Module1.ClearDictionary(d);
+          Module1.DeleteDictionary(d);
           Module1.delete(d, 40u);
           pObj = null;
         }

@@ -18,7 +18,7 @@ namespace DCMTK.NET._internal {
         global::DcmHashDict* e = pObj;
         if (0 != (long) e) {
           d = e;
-          Module1.ClearHashDict(d);
+          Module1.DeleteHashDict(d);
           Module1.delete(d, 20u);
           pObj = null;
         }

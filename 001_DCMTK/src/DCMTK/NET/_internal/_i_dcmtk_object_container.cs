@@ -187,7 +187,7 @@ namespace DCMTK.NET._internal {
   internal partial class DicomImageHandle {
     private unsafe void _cleanup() {
       if (bFree && pObj != null) {
-        Module1.ClearDicomImage(pObj);
+        Module1.DeleteDicomImage(pObj);
         Module1.delete(pObj, 20u);
         pObj = null;
       }
