@@ -7,8 +7,8 @@ namespace DCMTK.NET {
 		internal readonly DCMTK.NET._internal.LossyParameterHolder _dcmtk;
 		public void Placeholder() {}
 		[HandleProcessCorruptedStateExceptions]
-		protected override void Dispose([MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool A_0) {
-			if (A_0) {
+		protected override void Dispose([MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing) {
+			if (disposing) {
 				try {
 				} finally { try {
 				base.Dispose(true);

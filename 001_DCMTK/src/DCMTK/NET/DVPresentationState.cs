@@ -248,8 +248,8 @@ namespace DCMTK.NET
 
         /// <exclude />
         [HandleProcessCorruptedStateExceptions]
-        protected override void Dispose(bool A_0) {
-            if (A_0) {
+        protected override void Dispose(bool disposing) {
+            if (disposing) {
                 try {
                 } finally {
                     try {

@@ -53,9 +53,9 @@ namespace DCMTK.NET {
         public unsafe void set(System.UInt16 g, System.UInt16 e)
         {
             {
-                global::DcmTagKey* A_1 = _dcmtk.GetTagKey();
-                A_1->group = g;
-                A_1->element = e;
+                global::DcmTagKey* target = _dcmtk.GetTagKey();
+                target->group = g;
+                target->element = e;
             }
             System.GC.KeepAlive(this);
         }
@@ -70,10 +70,10 @@ namespace DCMTK.NET {
                 // The source pointer is read before the target. A null key throws
                 // NullReferenceException before anything is written. Passing this object copies
                 // the values onto themselves unchanged.
-                global::DcmTagKey* A_2 = key._dcmtk.GetTagKey();
-                global::DcmTagKey* A_1 = _dcmtk.GetTagKey();
-                A_1->group = A_2->group;
-                A_1->element = A_2->element;
+                global::DcmTagKey* source = key._dcmtk.GetTagKey();
+                global::DcmTagKey* target = _dcmtk.GetTagKey();
+                target->group = source->group;
+                target->element = source->element;
             }
             System.GC.KeepAlive(this);
         }
@@ -198,9 +198,9 @@ namespace DCMTK.NET {
         /// </returns>
         public unsafe System.UInt32 hash()
         {
-            global::DcmTagKey* A_2 = _dcmtk.GetTagKey();
-            System.UInt16 group = A_2->group;
-            System.UInt16 elem = A_2->element;
+            global::DcmTagKey* native = _dcmtk.GetTagKey();
+            System.UInt16 group = native->group;
+            System.UInt16 elem = native->element;
             System.GC.KeepAlive(this);
             // The group fills the high 16 bits and the element the low 16 bits, so distinct keys
             // never share a hash. For example, (0x0010,0x0020) gives 0x00100020. The cast before

@@ -183,8 +183,8 @@ namespace DCMTK.NET {
 		public void Placeholder() {
 		}
 		[HandleProcessCorruptedStateExceptions]
-		protected virtual void Dispose([MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool A_0) {
-			if (A_0) {
+		protected virtual void Dispose([MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing) {
+			if (disposing) {
 				try {
 				} finally { try {
 				_dcmtk.Dispose();

@@ -12,8 +12,8 @@ namespace DCMTK.NET._internal {
 			return pObj;
 		}
 		[HandleProcessCorruptedStateExceptions]
-		protected virtual void Dispose([MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool A_0) {
-			if (A_0) {
+		protected virtual void Dispose([MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing) {
+			if (disposing) {
 				_cleanup();
 				return;
 			}
@@ -34,8 +34,8 @@ namespace DCMTK.NET._internal {
 		internal void set_obj(_i_dcmtk_object_container obj) { _obj = obj; }
 		internal unsafe global::DicomImage* obj() { return _ptr(); }
 		[HandleProcessCorruptedStateExceptions]
-		protected virtual void Dispose([MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool A_0) {
-			if (A_0) {
+		protected virtual void Dispose([MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing) {
+			if (disposing) {
 				_obj = null;
 				return;
 			}

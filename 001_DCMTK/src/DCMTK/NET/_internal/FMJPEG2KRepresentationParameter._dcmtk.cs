@@ -9,8 +9,8 @@ namespace DCMTK.NET._internal {
 		internal ParameterHolder() { _obj = null; }
 		internal void set_obj(_i_dcmtk_object_container obj) { _obj = obj; }
 		[HandleProcessCorruptedStateExceptions]
-		protected virtual void Dispose([MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool A_0) {
-			if (A_0) {
+		protected virtual void Dispose([MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing) {
+			if (disposing) {
 				_obj = null;
 				return;
 			}

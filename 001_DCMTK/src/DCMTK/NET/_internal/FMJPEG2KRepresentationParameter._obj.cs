@@ -12,8 +12,8 @@ namespace DCMTK.NET._internal {
 			return pObj;
 		}
 		[HandleProcessCorruptedStateExceptions]
-		protected virtual void Dispose([MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool A_0) {
-			if (A_0) {
+		protected virtual void Dispose([MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing) {
+			if (disposing) {
 				_cleanup();
 				return;
 			}

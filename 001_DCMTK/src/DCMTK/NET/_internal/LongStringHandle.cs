@@ -5,7 +5,7 @@ namespace vc.cppcli.attributes.l
     [global::System.AttributeUsage(global::System.AttributeTargets.Assembly, AllowMultiple = true)]
     internal class CppInlineNamespaceAttribute : global::System.Attribute
     {
-        public CppInlineNamespaceAttribute(string A_0) {
+        public CppInlineNamespaceAttribute(string name) {
         }
     }
 }

@@ -157,7 +157,7 @@ namespace DCMTK.NET._internal {
   internal class LossyParameterHolder : IDisposable {
     private _i_dcmtk_object_container _obj;
     [HandleProcessCorruptedStateExceptions]
-    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0) {
+    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
       _obj = null;
     }
     public void Dispose() {
@@ -174,7 +174,7 @@ namespace DCMTK.NET._internal {
     internal void set_obj(_i_dcmtk_object_container obj) { _obj = obj; }
     internal unsafe global::DicomDirInterface* obj() { return _ptr(); }
     [HandleProcessCorruptedStateExceptions]
-    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0) {
+    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
       _obj = null;
     }
     public void Dispose() {
