@@ -23,8 +23,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.ProcessNextFrames(this._dcmtk.obj(), fcount);
-				result = num;
+				result = Module1.ProcessNextFrames(this._dcmtk.obj(), fcount);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -36,8 +35,7 @@ namespace DCMTK.NET
 			unsafe
 			{
 				// Fills the caller's buffer, which must hold getOutputDataSize(bits) bytes.
-				int num = Module1.GetOutputData(this._dcmtk.obj(), buffer.ToPointer(), size, bits, frame, planar);
-				result = num;
+				result = Module1.GetOutputData(this._dcmtk.obj(), buffer.ToPointer(), size, bits, frame, planar);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -48,8 +46,7 @@ namespace DCMTK.NET
 			uint result;
 			unsafe
 			{
-				uint num = Module1.CreateWindowsDIB(this._dcmtk.obj(), data.ToPointer(), size, frame, bits, upsideDown, padding);
-				result = num;
+				result = Module1.CreateWindowsDIB(this._dcmtk.obj(), data.ToPointer(), size, frame, bits, upsideDown, padding);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -60,8 +57,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.WriteImageToDataset(this._dcmtk.obj(), dataset._dcmtk.op_Implicit(), mode, planar);
-				result = num;
+				result = Module1.WriteImageToDataset(this._dcmtk.obj(), dataset._dcmtk.op_Implicit(), mode, planar);
 			}
 			GC.KeepAlive(dataset);
 			GC.KeepAlive(this);
@@ -92,8 +88,7 @@ namespace DCMTK.NET
 			{
 				unsafe
 				{
-					int num = Module1.WriteImageFile(this._dcmtk.obj(), (sbyte*)name, bits, frame, format);
-					result = num;
+					result = Module1.WriteImageFile(this._dcmtk.obj(), (sbyte*)name, bits, frame, format);
 				}
 			}
 			finally

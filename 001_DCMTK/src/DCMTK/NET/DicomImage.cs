@@ -77,8 +77,7 @@ namespace DCMTK.NET
 				// Like every wrapper below, this reads the native pointer inside the call and then
 				// calls GC.KeepAlive(this). That keeps the object alive until the native call has
 				// returned.
-				int num = Module1.GetDepth(this._dcmtk.obj());
-				result = num;
+				result = Module1.GetDepth(this._dcmtk.obj());
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -89,8 +88,7 @@ namespace DCMTK.NET
 			double result;
 			unsafe
 			{
-				double num = Module1.GetWidthHeightRatio(this._dcmtk.obj());
-				result = num;
+				result = Module1.GetWidthHeightRatio(this._dcmtk.obj());
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -101,8 +99,7 @@ namespace DCMTK.NET
 			double result;
 			unsafe
 			{
-				double num = Module1.GetHeightWidthRatio(this._dcmtk.obj());
-				result = num;
+				result = Module1.GetHeightWidthRatio(this._dcmtk.obj());
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -113,17 +110,15 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				uint num = (uint)(*(int*)((byte*)this._dcmtk.obj() + 16));
-				int num2;
-				if (num != 0u)
+				uint image = (uint)(*(int*)((byte*)this._dcmtk.obj() + 16));
+				if (image != 0u)
 				{
-					num2 = Module1.SetWidthHeightRatio((global::DiImage*)num, ratio);
+					result = Module1.SetWidthHeightRatio((global::DiImage*)image, ratio);
 				}
 				else
 				{
-					num2 = 0;
+					result = 0;
 				}
-				result = num2;
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -134,17 +129,15 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				uint num = (uint)(*(int*)((byte*)this._dcmtk.obj() + 16));
-				int num2;
-				if (num != 0u)
+				uint image = (uint)(*(int*)((byte*)this._dcmtk.obj() + 16));
+				if (image != 0u)
 				{
-					num2 = Module1.SetHeightWidthRatio((global::DiImage*)num, ratio);
+					result = Module1.SetHeightWidthRatio((global::DiImage*)image, ratio);
 				}
 				else
 				{
-					num2 = 0;
+					result = 0;
 				}
-				result = num2;
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -155,8 +148,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.IsOutputValueUnused(this._dcmtk.obj(), value);
-				result = num;
+				result = Module1.IsOutputValueUnused(this._dcmtk.obj(), value);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -169,8 +161,7 @@ namespace DCMTK.NET
 			{
 				// Passes bits = 0, the same value getOutputData() uses, so the size matches that
 				// buffer.
-				uint num = Module1.GetOutputDataSize(this._dcmtk.obj(), 0);
-				result = num;
+				result = Module1.GetOutputDataSize(this._dcmtk.obj(), 0);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -181,8 +172,7 @@ namespace DCMTK.NET
 			uint result;
 			unsafe
 			{
-				uint num = Module1.GetOutputDataSize(this._dcmtk.obj(), bits);
-				result = num;
+				result = Module1.GetOutputDataSize(this._dcmtk.obj(), bits);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -218,7 +208,6 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num;
 				// Reads the same native field that getPhotometricInterpretation returns. Only
 				// values 2 and 3 count as monochrome; every other value, unknown ones included,
 				// gives 0.
@@ -226,13 +215,12 @@ namespace DCMTK.NET
 				{
 				case 2:
 				case 3:
-					num = 1;
+					result = 1;
 					break;
 				default:
-					num = 0;
+					result = 0;
 					break;
 				}
-				result = num;
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -257,8 +245,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.SetNoDisplayFunction(this._dcmtk.obj());
-				result = num;
+				result = Module1.SetNoDisplayFunction(this._dcmtk.obj());
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -269,8 +256,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.DeleteDisplayLut(this._dcmtk.obj(), 0);
-				result = num;
+				result = Module1.DeleteDisplayLut(this._dcmtk.obj(), 0);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -281,8 +267,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.DeleteDisplayLut(this._dcmtk.obj(), bits);
-				result = num;
+				result = Module1.DeleteDisplayLut(this._dcmtk.obj(), bits);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -293,8 +278,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.SetNoVoiTransformation(this._dcmtk.obj());
-				result = num;
+				result = Module1.SetNoVoiTransformation(this._dcmtk.obj());
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -305,8 +289,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.SetMinMaxWindow(this._dcmtk.obj(), 0);
-				result = num;
+				result = Module1.SetMinMaxWindow(this._dcmtk.obj(), 0);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -317,8 +300,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.SetMinMaxWindow(this._dcmtk.obj(), idx);
-				result = num;
+				result = Module1.SetMinMaxWindow(this._dcmtk.obj(), idx);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -330,8 +312,7 @@ namespace DCMTK.NET
 			unsafe
 			{
 				// The no-argument overload always uses a threshold of 0.05.
-				int num = Module1.SetHistogramWindow(this._dcmtk.obj(), 0.05);
-				result = num;
+				result = Module1.SetHistogramWindow(this._dcmtk.obj(), 0.05);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -342,8 +323,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.SetHistogramWindow(this._dcmtk.obj(), thresh);
-				result = num;
+				result = Module1.SetHistogramWindow(this._dcmtk.obj(), thresh);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -354,8 +334,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.SetRoiWindow(this._dcmtk.obj(), left_pos, top_pos, width, height, 0u);
-				result = num;
+				result = Module1.SetRoiWindow(this._dcmtk.obj(), left_pos, top_pos, width, height, 0u);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -366,8 +345,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.SetRoiWindow(this._dcmtk.obj(), left_pos, top_pos, width, height, frame);
-				result = num;
+				result = Module1.SetRoiWindow(this._dcmtk.obj(), left_pos, top_pos, width, height, frame);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -378,8 +356,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.SetWindow(this._dcmtk.obj(), center, width);
-				result = num;
+				result = Module1.SetWindow(this._dcmtk.obj(), center, width);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -390,8 +367,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.SetWindow(this._dcmtk.obj(), window);
-				result = num;
+				result = Module1.SetWindow(this._dcmtk.obj(), window);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -402,8 +378,7 @@ namespace DCMTK.NET
 			uint result;
 			unsafe
 			{
-				uint num = Module1.GetWindowCount(this._dcmtk.obj());
-				result = num;
+				result = Module1.GetWindowCount(this._dcmtk.obj());
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -414,8 +389,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.SetVoiLutFunction(this._dcmtk.obj(), (global::EF_VoiLutFunction)function);
-				result = num;
+				result = Module1.SetVoiLutFunction(this._dcmtk.obj(), (global::EF_VoiLutFunction)function);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -438,8 +412,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.SetVoiLut(this._dcmtk.obj(), table, global::EL_BitsPerTableEntry.ELM_UseValue);
-				result = num;
+				result = Module1.SetVoiLut(this._dcmtk.obj(), table, global::EL_BitsPerTableEntry.ELM_UseValue);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -450,8 +423,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.SetVoiLut(this._dcmtk.obj(), table, (global::EL_BitsPerTableEntry)descripMode);
-				result = num;
+				result = Module1.SetVoiLut(this._dcmtk.obj(), table, (global::EL_BitsPerTableEntry)descripMode);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -481,8 +453,7 @@ namespace DCMTK.NET
 				}
 				// The explanation pointer comes from the managed DcmLongString. That object must
 				// stay alive until this call returns.
-				int num = Module1.SetVoiLut(this._dcmtk.obj(), data._dcmtk.obj(), descriptor._dcmtk.obj(), nativeExplanation, (global::EL_BitsPerTableEntry)descripMode);
-				result = num;
+				result = Module1.SetVoiLut(this._dcmtk.obj(), data._dcmtk.obj(), descriptor._dcmtk.obj(), nativeExplanation, (global::EL_BitsPerTableEntry)descripMode);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -493,8 +464,7 @@ namespace DCMTK.NET
 			uint result;
 			unsafe
 			{
-				uint num = Module1.GetVoiLutCount(this._dcmtk.obj());
-				result = num;
+				result = Module1.GetVoiLutCount(this._dcmtk.obj());
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -531,17 +501,15 @@ namespace DCMTK.NET
 			{
 				// Reads a 32-bit value at byte 16 of the native object. Zero means there is no
 				// image there, and the method then returns 0 without calling native code.
-				uint num = (uint)(*(int*)((byte*)this._dcmtk.obj() + 16));
-				int num2;
-				if (num != 0u)
+				uint image = (uint)(*(int*)((byte*)this._dcmtk.obj() + 16));
+				if (image != 0u)
 				{
-					num2 = Module1.SetImagePolarity((global::DiImage*)num, (global::EP_Polarity)polarity);
+					result = Module1.SetImagePolarity((global::DiImage*)image, (global::EP_Polarity)polarity);
 				}
 				else
 				{
-					num2 = 0;
+					result = 0;
 				}
-				result = num2;
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -552,8 +520,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.SetHardcopyParameters(this._dcmtk.obj(), min, max, reflect, illumin);
-				result = num;
+				result = Module1.SetHardcopyParameters(this._dcmtk.obj(), min, max, reflect, illumin);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -576,8 +543,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.SetPresentationLutShape(this._dcmtk.obj(), (global::ES_PresentationLut)shape);
-				result = num;
+				result = Module1.SetPresentationLutShape(this._dcmtk.obj(), (global::ES_PresentationLut)shape);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -603,8 +569,7 @@ namespace DCMTK.NET
 					nativeExplanation = explanation._dcmtk.op_Implicit();
 				}
 				// Same null rule as setVoiLut: only explanation may be null.
-				int num = Module1.SetPresentationLut(this._dcmtk.obj(), data._dcmtk.obj(), descriptor._dcmtk.obj(), nativeExplanation, (global::EL_BitsPerTableEntry)descripMode);
-				result = num;
+				result = Module1.SetPresentationLut(this._dcmtk.obj(), data._dcmtk.obj(), descriptor._dcmtk.obj(), nativeExplanation, (global::EL_BitsPerTableEntry)descripMode);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -632,8 +597,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.SetInversePresentationLut(this._dcmtk.obj(), data._dcmtk.obj(), descriptor._dcmtk.obj(), (global::EL_BitsPerTableEntry)descripMode);
-				result = num;
+				result = Module1.SetInversePresentationLut(this._dcmtk.obj(), data._dcmtk.obj(), descriptor._dcmtk.obj(), (global::EL_BitsPerTableEntry)descripMode);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -644,8 +608,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.RemoveOverlay(this._dcmtk.obj(), group);
-				result = num;
+				result = Module1.RemoveOverlay(this._dcmtk.obj(), group);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -656,8 +619,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.RemoveAllOverlays(this._dcmtk.obj());
-				result = num;
+				result = Module1.RemoveAllOverlays(this._dcmtk.obj());
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -668,8 +630,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.IsOverlayVisible(this._dcmtk.obj(), plane, 0u);
-				result = num;
+				result = Module1.IsOverlayVisible(this._dcmtk.obj(), plane, 0u);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -680,8 +641,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.IsOverlayVisible(this._dcmtk.obj(), plane, idx);
-				result = num;
+				result = Module1.IsOverlayVisible(this._dcmtk.obj(), plane, idx);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -692,8 +652,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.ShowOverlay(this._dcmtk.obj(), plane, 0u);
-				result = num;
+				result = Module1.ShowOverlay(this._dcmtk.obj(), plane, 0u);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -704,8 +663,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.ShowOverlay(this._dcmtk.obj(), plane, idx);
-				result = num;
+				result = Module1.ShowOverlay(this._dcmtk.obj(), plane, idx);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -718,8 +676,7 @@ namespace DCMTK.NET
 			{
 				// This overload fixes fore at 1.0, thresh at 0.5 and idx at 0. Use the
 				// four-argument overload to change them.
-				int num = Module1.ShowAllOverlays(this._dcmtk.obj(), (global::EM_Overlay)mode, 1.0, 0.5, 0u);
-				result = num;
+				result = Module1.ShowAllOverlays(this._dcmtk.obj(), (global::EM_Overlay)mode, 1.0, 0.5, 0u);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -730,8 +687,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.ShowAllOverlays(this._dcmtk.obj(), (global::EM_Overlay)mode, fore, thresh, idx);
-				result = num;
+				result = Module1.ShowAllOverlays(this._dcmtk.obj(), (global::EM_Overlay)mode, fore, thresh, idx);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -744,8 +700,7 @@ namespace DCMTK.NET
 			{
 				// This overload does not take a mode. It calls a separate native entry point from
 				// the overloads that take EM_Overlay.
-				int num = Module1.ShowAllOverlays(this._dcmtk.obj(), 0u);
-				result = num;
+				result = Module1.ShowAllOverlays(this._dcmtk.obj(), 0u);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -756,8 +711,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.ShowAllOverlays(this._dcmtk.obj(), idx);
-				result = num;
+				result = Module1.ShowAllOverlays(this._dcmtk.obj(), idx);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -768,8 +722,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.HideOverlay(this._dcmtk.obj(), plane, 0u);
-				result = num;
+				result = Module1.HideOverlay(this._dcmtk.obj(), plane, 0u);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -780,8 +733,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.HideOverlay(this._dcmtk.obj(), plane, idx);
-				result = num;
+				result = Module1.HideOverlay(this._dcmtk.obj(), plane, idx);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -792,8 +744,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.HideAllOverlays(this._dcmtk.obj(), 0u);
-				result = num;
+				result = Module1.HideAllOverlays(this._dcmtk.obj(), 0u);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -804,8 +755,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.HideAllOverlays(this._dcmtk.obj(), idx);
-				result = num;
+				result = Module1.HideAllOverlays(this._dcmtk.obj(), idx);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -816,8 +766,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.PlaceOverlay(this._dcmtk.obj(), plane, left_pos, top_pos, 0u);
-				result = num;
+				result = Module1.PlaceOverlay(this._dcmtk.obj(), plane, left_pos, top_pos, 0u);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -828,8 +777,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.PlaceOverlay(this._dcmtk.obj(), plane, left_pos, top_pos, idx);
-				result = num;
+				result = Module1.PlaceOverlay(this._dcmtk.obj(), plane, left_pos, top_pos, idx);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -840,8 +788,7 @@ namespace DCMTK.NET
 			uint result;
 			unsafe
 			{
-				uint num = Module1.GetOverlayCount(this._dcmtk.obj(), 0u);
-				result = num;
+				result = Module1.GetOverlayCount(this._dcmtk.obj(), 0u);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -852,8 +799,7 @@ namespace DCMTK.NET
 			uint result;
 			unsafe
 			{
-				uint num = Module1.GetOverlayCount(this._dcmtk.obj(), idx);
-				result = num;
+				result = Module1.GetOverlayCount(this._dcmtk.obj(), idx);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -864,8 +810,7 @@ namespace DCMTK.NET
 			uint result;
 			unsafe
 			{
-				uint num = Module1.GetOverlayGroupNumber(this._dcmtk.obj(), plane, 0u);
-				result = num;
+				result = Module1.GetOverlayGroupNumber(this._dcmtk.obj(), plane, 0u);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -876,8 +821,7 @@ namespace DCMTK.NET
 			uint result;
 			unsafe
 			{
-				uint num = Module1.GetOverlayGroupNumber(this._dcmtk.obj(), plane, idx);
-				result = num;
+				result = Module1.GetOverlayGroupNumber(this._dcmtk.obj(), plane, idx);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -957,8 +901,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.FlipImage(this._dcmtk.obj(), 1, 0);
-				result = num;
+				result = Module1.FlipImage(this._dcmtk.obj(), 1, 0);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -969,8 +912,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.FlipImage(this._dcmtk.obj(), horz, vert);
-				result = num;
+				result = Module1.FlipImage(this._dcmtk.obj(), horz, vert);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -981,8 +923,7 @@ namespace DCMTK.NET
 			int result;
 			unsafe
 			{
-				int num = Module1.RotateImage(this._dcmtk.obj(), degree);
-				result = num;
+				result = Module1.RotateImage(this._dcmtk.obj(), degree);
 			}
 			GC.KeepAlive(this);
 			return result;
@@ -1009,17 +950,15 @@ namespace DCMTK.NET
 				global::DcmItem* ptr = dataset._dcmtk.op_Implicit();
 				// Same guard as setPolarity: a zero value at byte 16 returns 0 and leaves the
 				// dataset untouched.
-				uint num = (uint)(*(int*)((byte*)this._dcmtk.obj() + 16));
-				int num2;
-				if (num != 0u)
+				uint image = (uint)(*(int*)((byte*)this._dcmtk.obj() + 16));
+				if (image != 0u)
 				{
-					num2 = Module1.WriteFrameToDataset((global::DiImage*)num, ptr, frame, bits, planar);
+					result = Module1.WriteFrameToDataset((global::DiImage*)image, ptr, frame, bits, planar);
 				}
 				else
 				{
-					num2 = 0;
+					result = 0;
 				}
-				result = num2;
 			}
 			GC.KeepAlive(this);
 			return result;
