@@ -162,8 +162,7 @@ namespace MelnoRix
             int n = 0;
             foreach (var p in points)
             {
-                var v = (PointF)p;
-                buf[n] = v;
+                buf[n] = p;
                 n++;
                 if (n >= count)
                     break;
