@@ -123,10 +123,11 @@ internal static unsafe partial class Module1
     // The creator of a private tag (gggg,xxee): the value of its reservation (gggg,00xx) that the item read before it
     private static string PrivateCreator(List<IntPtr> elements, ushort group, ushort element)
     {
-        var reservation = new DcmTagKey { group = group, element = (ushort)(element >> 8) };
+        var block = (ushort)(element >> 8);
+        var reservation = new DcmTagKey { group = group, element = block };
         if (!IsPrivateReservation(&reservation))
             return null;
-        var creator = elements.Select(e => Get<ElementState>((void*)e)).LastOrDefault(e => e != null && e.Group == group && e.Element == element >> 8);
+        var creator = elements.Select(e => Get<ElementState>((void*)e)).LastOrDefault(e => e != null && e.Group == group && e.Element == block);
         return creator == null ? null : Encoding.ASCII.GetString(creator.Value).TrimEnd(' ', '\0');
     }
 

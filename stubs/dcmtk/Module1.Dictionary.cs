@@ -257,8 +257,9 @@ internal static unsafe partial class Module1
     private static DcmEVR? FindVR(DcmDataDictionary* dict, ushort group, ushort element, string creator)
     {
         var low = creator == null ? element : (ushort)(element & 0xFF);
-        var entries = HashDictOf((DcmHashDict*)dict).Entries.Where(e => e.Creator == creator).ToList();
-        var normal = entries.Find(e => e.Key == ((uint)group << 16 | element)) ?? entries.Find(e => e.Key == ((uint)group << 16 | low));
+        var entries = HashDictOf((DcmHashDict*)dict).Entries;
+        var normal = entries.Find(e => e.Creator == creator && e.Key == ((uint)group << 16 | element))
+            ?? entries.Find(e => e.Creator == creator && e.Key == ((uint)group << 16 | low));
         var entry = normal?.Entry ?? DataDictOf(dict).Repeating.Find(r => r.Creator == creator && (r.Holds(group, element) || r.Holds(group, low)))?.Entry;
         return entry == null ? (DcmEVR?)null : (DcmEVR)(*(int*)((byte*)entry.Value + 16));
     }
